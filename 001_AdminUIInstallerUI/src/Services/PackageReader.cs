@@ -1,0 +1,40 @@
+using AdminUI.Installer.UI.Models;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace AdminUI.Installer.UI.Services
+{
+    public class PackageReader : IPackageReader
+    {
+
+        /// <summary>
+        /// Elements are matched by this namespace; ones in any other namespace are not found.
+        /// </summary>
+        public static readonly XNamespace ManifestNamespace = "http://schemas.microsoft.com/wix/2010/BootstrapperApplicationData";
+
+        public virtual List<BundlePackage> LoadPackages()
+        {
+            var data = ApplicationData;
+
+            // One BundlePackage per WixPackageProperties element; none yields an empty list.
+            return data.Descendants(ManifestNamespace + "WixPackageProperties").Select(x => new BundlePackage(x)).ToList();
+        }
+
+        private XElement ApplicationData
+        {
+            get
+            {
+                // The data file is read from beside this assembly, not from the working directory.
+                var s = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "BootstrapperApplicationData.xml");
+                using (var fs = new StreamReader(s))
+                {
+                    return XDocument.Parse(fs.ReadToEnd()).Element(ManifestNamespace + "BootstrapperApplicationData");
+                }
+            }
+        }
+    }
+
+   
+}

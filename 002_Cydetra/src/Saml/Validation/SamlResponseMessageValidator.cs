@@ -1,0 +1,5 @@
+namespace Cydetra.Saml.Validation;
+
+public partial class SamlResponseMessageValidator : ISamlMessageValidator
+{
+}
