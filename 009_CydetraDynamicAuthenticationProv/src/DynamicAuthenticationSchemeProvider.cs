@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.Extensions.Options;
 using Cydetra.DynamicAuthenticationProviders.Configuration;
 using Cydetra.DynamicAuthenticationProviders.Exceptions;
-using Cydetra.DynamicAuthenticationProviders.Interfaces;
 using Cydetra.DynamicAuthenticationProviders.Services;
 using Cydetra.DynamicAuthenticationProviders.Stores;
 using System;

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Cydetra.DynamicAuthenticationProviders;
 using Cydetra.DynamicAuthenticationProviders.Caching;
 using Cydetra.DynamicAuthenticationProviders.Configuration;
-using Cydetra.DynamicAuthenticationProviders.Interfaces;
 using Cydetra.DynamicAuthenticationProviders.Serializers;
 using Cydetra.DynamicAuthenticationProviders.Services;
 using Cydetra.DynamicAuthenticationProviders.Stores;
