@@ -1,4 +1,4 @@
-using Cydetra.Saml.License;
+using Cydetra.DynamicAuthenticationProviders.License;
 
 namespace Cydetra.Saml.Hosting;
 

@@ -3,7 +3,8 @@ using System.Security.Cryptography;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
-using Cydetra.Saml.Certificate;
+using Cydetra.DynamicAuthenticationProviders.Certificate;
+using Cydetra.DynamicAuthenticationProviders.License;
 
 namespace Cydetra.Saml.License;
 

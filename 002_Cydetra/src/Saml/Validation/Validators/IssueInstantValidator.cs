@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Cydetra.Saml.Models;
 using Cydetra.Saml.Services;
 
 // ReSharper disable once CheckNamespace

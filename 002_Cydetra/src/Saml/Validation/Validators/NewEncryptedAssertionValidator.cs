@@ -4,7 +4,6 @@ using Cydetra.Saml.Configuration;
 using Cydetra.Saml.Models;
 using Cydetra.Saml.Services;
 using Cydetra.Saml.Validation.Errors;
-using Cydetra.Saml.Validation.Errors.Base;
 
 using Task = System.Threading.Tasks.Task;
 

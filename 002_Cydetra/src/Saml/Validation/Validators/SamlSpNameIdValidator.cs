@@ -11,7 +11,8 @@ namespace Cydetra.Saml.Validation.Validators;
 /// Supplies the name ID validator with the current user taken from the sign-out scheme, and with no
 /// extra claims.
 /// </summary>
-internal class SamlSpNameIdValidator(ISamlNameIdService nameIdService, SamlSpOptions samlOptions) : SamlBaseNameIdValidator()
+internal class SamlSpNameIdValidator(ISamlNameIdService nameIdService, SamlSpOptions samlOptions, IValidator validator)
+    : SamlBaseNameIdValidator(nameIdService, samlOptions.RequireAuthenticatedUserForLogoutRequests, validator)
 {
     private readonly ISamlNameIdService nameIdService = nameIdService;
     private readonly SamlSpOptions samlOptions = samlOptions;

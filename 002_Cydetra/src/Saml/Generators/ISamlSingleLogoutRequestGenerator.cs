@@ -1,0 +1,8 @@
+namespace Cydetra.Saml.Generators;
+
+/// <summary>
+/// Creates LogoutRequests.
+/// </summary>
+public interface ISamlSingleLogoutRequestGenerator : ISamlRequestGenerator
+{
+}

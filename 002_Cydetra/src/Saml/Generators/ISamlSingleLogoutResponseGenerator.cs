@@ -1,0 +1,8 @@
+namespace Cydetra.Saml.Generators;
+
+/// <summary>
+/// Creates LogoutResponses.
+/// </summary>
+public interface ISamlSingleLogoutResponseGenerator : ISamlResponseGenerator
+{
+}

@@ -1,0 +1,8 @@
+namespace Cydetra.Saml.Generators;
+
+/// <summary>
+/// Creates AuthnRequests.
+/// </summary>
+public interface ISamlSingleSignOnRequestGenerator : ISamlRequestGenerator
+{
+}

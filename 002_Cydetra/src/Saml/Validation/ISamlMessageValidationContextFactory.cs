@@ -1,0 +1,10 @@
+namespace Cydetra.Saml.Validation;
+
+/// <summary>
+/// Decodes and parses a received message into a validation context.
+/// </summary>
+public interface ISamlMessageValidationContextFactory
+{
+    Task<ISamlMessageValidationContext> CreateRequestValidationContext(UnvalidatedSamlMessage validationData);
+    Task<ISamlMessageValidationContext> CreateResponseValidationContext(UnvalidatedSamlMessage validationData);
+}

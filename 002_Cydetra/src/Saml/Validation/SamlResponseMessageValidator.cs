@@ -1,5 +1,0 @@
-namespace Cydetra.Saml.Validation;
-
-public partial class SamlResponseMessageValidator : ISamlMessageValidator
-{
-}
