@@ -1,0 +1,92 @@
+using System.Security.Cryptography.X509Certificates;
+using Microsoft.AspNetCore.Http;
+using Microsoft.IdentityModel.Tokens;
+using Microsoft.IdentityModel.Xml;
+using Cydetra.IdentityModel.Metadata;
+using Cydetra.Saml.Configuration;
+using Cydetra.Saml.Models;
+using Cydetra.Saml.Stores;
+
+namespace Cydetra.Saml.Generators;
+
+/// <summary>
+/// Describes this service provider: its endpoints as absolute URLs of the current request's host,
+/// its signing and encryption keys, and, when a signing certificate is set, a signature.
+/// </summary>
+public class ServiceProviderMetadataGenerator : BaseMetadataGenerator, IServiceProviderMetadataGenerator
+{
+    private const string Protocol = "urn:oasis:names:tc:SAML:2.0:protocol";
+    private const string HttpRedirectBinding = "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect";
+    private const string HttpPostBinding = "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST";
+    private const string SoapBinding = "urn:oasis:names:tc:SAML:2.0:bindings:SOAP";
+
+    private readonly IHttpContextAccessor httpContextAccessor;
+    private readonly ISamlSigningCertificateStore signingCertificateStore;
+    private readonly SamlSpOptions options;
+
+    public ServiceProviderMetadataGenerator(IHttpContextAccessor httpContextAccessor, ISamlSigningCertificateStore signingCertificateStore, SamlSpOptions options)
+    {
+        this.httpContextAccessor = httpContextAccessor ?? throw new ArgumentNullException(nameof(httpContextAccessor));
+        this.signingCertificateStore = signingCertificateStore ?? throw new ArgumentNullException(nameof(signingCertificateStore));
+        this.options = options ?? throw new ArgumentNullException(nameof(options));
+    }
+
+    public async Task<SamlEntityDescriptor> GenerateMetadata()
+    {
+        var httpContext = this.httpContextAccessor.HttpContext ?? throw new InvalidOperationException("Metadata can only be generated within a request");
+        var signingCertificate = await this.signingCertificateStore.GetSigningCertificate();
+
+        var entityDescriptor = GenerateEntityDescriptor(this.options.EntityId, signingCertificate, this.options.MetadataOptions ?? new ServiceProviderMetadataOptions());
+
+        var descriptor = new ServiceProviderSingleSignOnDescriptor
+        {
+            AuthenticationRequestsSigned = this.options.AuthenticationRequestsSigned,
+            WantAssertionsSigned = this.options.WantAssertionsSigned
+        };
+        descriptor.ProtocolsSupported.Add(new Uri(Protocol));
+
+        // The signing certificate and every validation certificate are published for signature
+        // checks, so a partner can follow a key rollover.
+        var signingCertificates = new List<X509Certificate2>();
+        if (signingCertificate != null)
+        {
+            signingCertificates.Add(signingCertificate);
+        }
+
+        foreach (var validationKey in await this.signingCertificateStore.GetValidationKeys())
+        {
+            if (validationKey.Key is X509SecurityKey x509Key && signingCertificates.All(x => x.Thumbprint != x509Key.Certificate.Thumbprint))
+            {
+                signingCertificates.Add(x509Key.Certificate);
+            }
+        }
+
+        foreach (var certificate in signingCertificates)
+        {
+            descriptor.Keys.Add(new KeyDescriptor(new KeyInfo(certificate)) { Use = KeyType.Signing });
+        }
+
+        if (this.options.EncryptionCertificate != null)
+        {
+            descriptor.Keys.Add(new KeyDescriptor(new KeyInfo(this.options.EncryptionCertificate)) { Use = KeyType.Encryption });
+        }
+
+        if (this.options.ArsPath.HasValue)
+        {
+            descriptor.ArtifactResolutionServices.Add(0, new IndexedEndpoint(0, new Uri(SoapBinding), new Uri(this.options.GetSamlArsEndpoint(httpContext))) { IsDefault = true });
+        }
+
+        if (this.options.SloPath.HasValue)
+        {
+            var sloEndpoint = new Uri(this.options.GetSamlSloEndpoint(httpContext));
+            descriptor.SingleLogoutServices.Add(new ProtocolEndpoint(new Uri(HttpRedirectBinding), sloEndpoint));
+            descriptor.SingleLogoutServices.Add(new ProtocolEndpoint(new Uri(HttpPostBinding), sloEndpoint));
+        }
+
+        var acsBinding = string.IsNullOrWhiteSpace(this.options.ProtocolBinding) ? HttpPostBinding : this.options.ProtocolBinding;
+        descriptor.AssertionConsumerServices.Add(0, new IndexedEndpoint(0, new Uri(acsBinding), new Uri(this.options.GetSamlSpAcsEndpoint(httpContext))) { IsDefault = true });
+
+        entityDescriptor.RoleDescriptors.Add(descriptor);
+        return entityDescriptor;
+    }
+}
