@@ -14,7 +14,7 @@ namespace Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Extensions
         /// Registers the options, the database context and the store; the store and context share
         /// one scope so a request uses a single context.
         /// </summary>
-        internal static IServiceCollection AddSamlConfigurationStore(this IServiceCollection services,
+        public static IServiceCollection AddSamlConfigurationStore(this IServiceCollection services,
             Action<SamlConfigurationStoreOptions> storeOptionsAction = null)
         {
             var storeOptions = new SamlConfigurationStoreOptions();
