@@ -54,15 +54,16 @@ public static class Saml2pAuthenticationExtensions
         // duplicate them.
         builder.Services.AddSamlSpCoreRegistrations();
 
-        // TryAddEnumerable adds the post-configure step once however many schemes are registered,
-        // and it runs for every named options instance.
-        builder.Services.TryAddEnumerable(
-            ServiceDescriptor.Singleton<IPostConfigureOptions<Saml2pAuthenticationOptions>, Saml2pAuthenticationPostConfigureOptions>());
-
         builder.AddRemoteScheme<Saml2pAuthenticationOptions, Saml2pAuthenticationHandler>(
             authenticationScheme,
             displayName,
             configureOptions);
+
+        // TryAddEnumerable adds the post-configure step once however many schemes are registered,
+        // and it runs for every named options instance. It is added after AddRemoteScheme so that it
+        // runs after the sign-in scheme is set, which SignOutScheme takes as its default.
+        builder.Services.TryAddEnumerable(
+            ServiceDescriptor.Singleton<IPostConfigureOptions<Saml2pAuthenticationOptions>, Saml2pAuthenticationPostConfigureOptions>());
 
         return builder;
     }
