@@ -1,0 +1,98 @@
+// Stand-in for IdentityServer's events about users: sign-in, sign-out, consent and revoked grants.
+namespace Duende.IdentityServer.Events;
+
+public class UserLoginSuccessEvent : Event
+{
+    public UserLoginSuccessEvent(string username, string subjectId, string name, bool interactive = true, string clientId = null)
+        : base("Authentication", "User Login Success", EventTypes.Success)
+    {
+        this.Username = username;
+        this.SubjectId = subjectId;
+        this.DisplayName = name;
+        this.Endpoint = interactive ? "UI" : "Token";
+        this.ClientId = clientId;
+    }
+
+    public string Username { get; set; }
+
+    public string SubjectId { get; set; }
+
+    public string DisplayName { get; set; }
+
+    public string Endpoint { get; set; }
+
+    public string ClientId { get; set; }
+}
+
+public class UserLoginFailureEvent : Event
+{
+    public UserLoginFailureEvent(string username, string error, bool interactive = true, string clientId = null)
+        : base("Authentication", "User Login Failure", EventTypes.Failure, error)
+    {
+        this.Username = username;
+        this.Endpoint = interactive ? "UI" : "Token";
+        this.ClientId = clientId;
+    }
+
+    public string Username { get; set; }
+
+    public string Endpoint { get; set; }
+
+    public string ClientId { get; set; }
+}
+
+public class UserLogoutSuccessEvent : Event
+{
+    public UserLogoutSuccessEvent(string subjectId, string name)
+        : base("Authentication", "User Logout Success", EventTypes.Success)
+    {
+        this.SubjectId = subjectId;
+        this.DisplayName = name;
+    }
+
+    public string SubjectId { get; set; }
+
+    public string DisplayName { get; set; }
+}
+
+public class ConsentGrantedEvent : Event
+{
+    public ConsentGrantedEvent(string subjectId, string clientId)
+        : base("Grants", "Consent granted", EventTypes.Information)
+    {
+        this.SubjectId = subjectId;
+        this.ClientId = clientId;
+    }
+
+    public string SubjectId { get; set; }
+
+    public string ClientId { get; set; }
+}
+
+public class ConsentDeniedEvent : Event
+{
+    public ConsentDeniedEvent(string subjectId, string clientId)
+        : base("Grants", "Consent denied", EventTypes.Information)
+    {
+        this.SubjectId = subjectId;
+        this.ClientId = clientId;
+    }
+
+    public string SubjectId { get; set; }
+
+    public string ClientId { get; set; }
+}
+
+public class GrantsRevokedEvent : Event
+{
+    public GrantsRevokedEvent(string subjectId, string clientId)
+        : base("Grants", "Grants revoked", EventTypes.Information)
+    {
+        this.SubjectId = subjectId;
+        this.ClientId = clientId;
+    }
+
+    public string SubjectId { get; set; }
+
+    public string ClientId { get; set; }
+}
