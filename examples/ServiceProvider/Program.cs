@@ -3,7 +3,8 @@ using Cydetra.AspNetCore.Authentication.Saml2p;
 using Microsoft.AspNetCore.Authentication;
 
 // A service provider: a cookie for the local session, SAML 2.0 sign-in and logout against the
-// identity provider in appsettings.json, and schemes loaded at run time from schemes.json.
+// identity provider in appsettings.json, and schemes loaded at run time from schemes.json (a
+// stored SAML scheme among them).
 var builder = WebApplication.CreateBuilder(args);
 var config = builder.Configuration;
 var idp = config.GetSection("IdentityProvider");
@@ -34,7 +35,14 @@ builder.Services.AddDynamicProviders(options =>
         options.Licensee = config["Licensee"];
         options.LicenseKey = config["LicenseKey"];
     })
-    .AddJsonStore(options => options.Path = Path.Combine(builder.Environment.ContentRootPath, "schemes.json"));
+    .AddJsonStore(options => options.Path = Path.Combine(builder.Environment.ContentRootPath, "schemes.json"))
+    .AddSaml(options =>
+    {
+        // Stored SAML schemes do not carry the licence: the augmenter gives it to each of them.
+        options.Licensee = config["Licensee"];
+        options.LicenseKey = config["LicenseKey"];
+        options.SignInScheme = "cookie";
+    });
 
 var app = builder.Build();
 app.UseAuthentication();
