@@ -8,7 +8,8 @@ namespace AdminUI.Installer.CustomActions.Example
     /// <summary>
     /// Plays Windows Installer for a fresh install with a generated certificate on a secure site: it
     /// fills a session with the properties the MSI passes and calls each custom action in the MSI's
-    /// order, printing what each returns. IIS is the stand-in's file under the example's folder.
+    /// order, printing what each returns. IIS is the stand-in's file in adminui-customactions-example
+    /// under the temp folder, emptied at each run.
     /// </summary>
     public static class Program
     {
@@ -17,8 +18,8 @@ namespace AdminUI.Installer.CustomActions.Example
             var root = Path.Combine(Path.GetTempPath(), "adminui-customactions-example");
             var iisFile = Path.Combine(root, "applicationHost.xml");
             Environment.SetEnvironmentVariable(ServerManager.ConfigurationPathVariable, iisFile);
-            File.Delete(iisFile);
             Directory.CreateDirectory(Path.Combine(root, "AdminUI"));
+            File.Delete(iisFile);
 
             var session = new Session();
             session["LOGSFOLDER"] = Path.Combine(root, "Logs");
