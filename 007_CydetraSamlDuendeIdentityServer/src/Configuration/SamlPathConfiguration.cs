@@ -1,5 +1,6 @@
 using System;
 using Duende.IdentityServer.Services;
+using Cydetra.Saml.Configuration;
 
 namespace Cydetra.Saml.DuendeIdentityServer.Configuration
 {

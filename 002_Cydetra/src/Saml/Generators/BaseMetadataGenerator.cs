@@ -8,6 +8,7 @@ using System.Globalization;
 using Microsoft.Extensions.Logging;
 using Cydetra.IdentityModel.Metadata;
 using Cydetra.IdentityModel.Tokens;
+using Microsoft.IdentityModel.Xml;
 
 namespace Cydetra.Saml.Generators;
 
@@ -76,5 +77,31 @@ public abstract class BaseMetadataGenerator
         }
         
         return entityDescriptor;
+    }
+
+    /// <summary>
+    /// Publishes the signing certificate and every validation certificate for signature checks, so a
+    /// partner can follow a key rollover.
+    /// </summary>
+    protected static async Task AddSigningKeys(RoleDescriptor descriptor, X509Certificate2 signingCertificate, ISamlSigningCertificateStore signingCertificateStore)
+    {
+        var signingCertificates = new List<X509Certificate2>();
+        if (signingCertificate != null)
+        {
+            signingCertificates.Add(signingCertificate);
+        }
+
+        foreach (var validationKey in await signingCertificateStore.GetValidationKeys())
+        {
+            if (validationKey.Key is Microsoft.IdentityModel.Tokens.X509SecurityKey x509Key && signingCertificates.All(x => x.Thumbprint != x509Key.Certificate.Thumbprint))
+            {
+                signingCertificates.Add(x509Key.Certificate);
+            }
+        }
+
+        foreach (var certificate in signingCertificates)
+        {
+            descriptor.Keys.Add(new KeyDescriptor(new KeyInfo(certificate)) { Use = KeyType.Signing });
+        }
     }
 }

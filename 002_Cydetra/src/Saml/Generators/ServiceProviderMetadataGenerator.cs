@@ -45,26 +45,7 @@ public class ServiceProviderMetadataGenerator : BaseMetadataGenerator, IServiceP
         };
         descriptor.ProtocolsSupported.Add(new Uri(Protocol));
 
-        // The signing certificate and every validation certificate are published for signature
-        // checks, so a partner can follow a key rollover.
-        var signingCertificates = new List<X509Certificate2>();
-        if (signingCertificate != null)
-        {
-            signingCertificates.Add(signingCertificate);
-        }
-
-        foreach (var validationKey in await this.signingCertificateStore.GetValidationKeys())
-        {
-            if (validationKey.Key is X509SecurityKey x509Key && signingCertificates.All(x => x.Thumbprint != x509Key.Certificate.Thumbprint))
-            {
-                signingCertificates.Add(x509Key.Certificate);
-            }
-        }
-
-        foreach (var certificate in signingCertificates)
-        {
-            descriptor.Keys.Add(new KeyDescriptor(new KeyInfo(certificate)) { Use = KeyType.Signing });
-        }
+        await AddSigningKeys(descriptor, signingCertificate, this.signingCertificateStore);
 
         if (this.options.EncryptionCertificate != null)
         {

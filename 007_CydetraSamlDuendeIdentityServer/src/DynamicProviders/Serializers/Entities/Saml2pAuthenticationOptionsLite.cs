@@ -4,7 +4,6 @@ using Cydetra.AspNetCore.Authentication.Saml2p;
 using System.Linq;
 using Cydetra.Saml.Models;
 using Cydetra.Saml.Configuration;
-using Cydetra.AspNetCore.Authentication.Saml2p.Metadata;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Authentication;
 

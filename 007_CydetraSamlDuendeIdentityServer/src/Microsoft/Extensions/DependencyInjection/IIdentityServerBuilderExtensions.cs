@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Cydetra.Saml.Configuration;
+using Cydetra.Saml.Events;
 using Cydetra.Saml.DuendeIdentityServer.Configuration;
 using Cydetra.Saml.DuendeIdentityServer.DynamicProviders;
 using Cydetra.Saml.DuendeIdentityServer.Endpoints;
@@ -105,7 +106,7 @@ namespace Microsoft.Extensions.DependencyInjection
         /// <param name="builder">The IdentityServer builder instance.</param>
         /// <param name="serviceProviders">The service providers.</param>
         /// <returns></returns>
-        public static IIdentityServerBuilder AddInMemoryServiceProviders(this IIdentityServerBuilder builder, IEnumerable<ServiceProvider> serviceProviders)
+        public static IIdentityServerBuilder AddInMemoryServiceProviders(this IIdentityServerBuilder builder, IEnumerable<Cydetra.Saml.Models.ServiceProvider> serviceProviders)
         {
             builder.Services.AddInMemoryServiceProviders(serviceProviders);
             return builder;
