@@ -15,7 +15,7 @@ namespace Cydetra.Saml.DuendeIdentityServer.EntityFramework.Stores
         {
         }
 
-        protected override IdentityProvider MapIdp(Duende.IdentityServer.EntityFramework.Entities.IdentityProvider idp)
+        protected override Duende.IdentityServer.Models.IdentityProvider MapIdp(Duende.IdentityServer.EntityFramework.Entities.IdentityProvider idp)
         {
             // Only records whose type is exactly "saml2p" become SAML dynamic providers; the
             // null-conditional lets a null record fall through to the base mapping.
