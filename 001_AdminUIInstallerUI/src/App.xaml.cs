@@ -136,6 +136,7 @@ namespace AdminUI.Installer.UI
             container.Register<ITestConnectionStringRunner, TestConnectionStringRunner>(Lifestyle.Singleton);
             container.Register<ICertificateService, CertificateService>(Lifestyle.Singleton);
 
+            container.RegisterSingleton<Views.Header.HeaderMainViewModel>();
             container.RegisterSingleton<MainWindow>();
             container.RegisterSingleton<SilentUninstallActionHandler>();
 

@@ -55,10 +55,10 @@ namespace AdminUI.Installer.UI.Services
             }
 
             this.applyTcs = new TaskCompletionSource<int>();
-            // The observer is assigned only after Apply starts, so a progress event raised before
-            // that point would find progressObserver unset.
-            this.bootstrapper.Engine.Apply(IntPtr.Zero);
+            // The observer is assigned before Apply starts, because the engine may report progress
+            // at once.
             this.progressObserver = progressObserver;
+            this.bootstrapper.Engine.Apply(IntPtr.Zero);
 
             // wait for the result to be returned.
             return this.applyTcs.Task;
@@ -103,7 +103,7 @@ namespace AdminUI.Installer.UI.Services
             }
         }
 
-        private void BootstrapperOnProgress(object sender, ProgressEventArgs e)
+        private void BootstrapperOnProgress(object sender, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ProgressEventArgs e)
         {
             this.currentProgress = e.OverallPercentage;
             this.RaiseProgress();

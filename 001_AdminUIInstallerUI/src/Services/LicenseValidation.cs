@@ -1,5 +1,6 @@
 using AdminUI.Installer.UI.Models;
 using AdminUI.Installer.UI.Support;
+using Cydetra.DynamicAuthenticationProviders.License;
 using System;
 
 namespace AdminUI.Installer.UI.Services
@@ -54,7 +55,7 @@ namespace AdminUI.Installer.UI.Services
             }
             return false;
         }
-        public LicenseDataResult GetLicenseData(string licenseKey)
+        public LicenseData GetLicenseData(string licenseKey)
         {
             // Unlike Validate, this has no exception handling, so a bad key throws to the caller.
             return CreateHandler().Validate(licenseKey);

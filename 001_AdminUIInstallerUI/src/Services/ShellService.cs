@@ -25,7 +25,7 @@ namespace AdminUI.Installer.UI.Services
         public InstallationSettings Settings { get; }
         public string LastErrorMessage { get; protected set; }
         public virtual LaunchAction Action => bootstrapper.Command.Action;
-        public event EventHandler<ProgressEventArgs> ShellProgress;
+        public event EventHandler<Models.ProgressEventArgs> ShellProgress;
         public event EventHandler BootstrapperErrorOccured;
 
         public ShellService(BootstrapperApplication bootstrapper, Bundle bundle)
@@ -38,7 +38,7 @@ namespace AdminUI.Installer.UI.Services
             this.bootstrapper.Error += BootstrapperOnError;
         }
 
-        private void BootstrapperOnError(object sender, ErrorEventArgs e)
+        private void BootstrapperOnError(object sender, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ErrorEventArgs e)
         {
             bootstrapper.Engine.Log(LogLevel.Error, $"{e.PackageId}:{e.ErrorCode}:{e.ErrorMessage}");
             LastErrorMessage = e.ErrorMessage;
@@ -74,7 +74,7 @@ namespace AdminUI.Installer.UI.Services
 
         protected void RaiseProgress(string package, int progress)
         {
-            ShellProgress?.Invoke(this, new ProgressEventArgs(package, progress));
+            ShellProgress?.Invoke(this, new Models.ProgressEventArgs(package, progress));
         }
 
         public virtual void Log(string message)

@@ -61,7 +61,7 @@ namespace AdminUI.Installer.UI.States
             SetNextState<IModifyComplete>();
         }
 
-        public void OnShellProgress(object sender, ProgressEventArgs e)
+        public void OnShellProgress(object sender, Models.ProgressEventArgs e)
         {
             viewModel.PackageName = e.PackageName;
             viewModel.Progress = e.Progress;

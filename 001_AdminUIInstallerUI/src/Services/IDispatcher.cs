@@ -1,0 +1,12 @@
+using System;
+
+namespace AdminUI.Installer.UI.Services
+{
+    /// <summary>
+    /// Runs an action on the UI thread.
+    /// </summary>
+    public interface IDispatcher
+    {
+        void ToUIThread(Action action);
+    }
+}

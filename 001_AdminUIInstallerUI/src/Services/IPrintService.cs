@@ -1,0 +1,10 @@
+namespace AdminUI.Installer.UI.Services
+{
+    /// <summary>
+    /// Prints the licence agreement.
+    /// </summary>
+    public interface IPrintService
+    {
+        void PrintEula();
+    }
+}

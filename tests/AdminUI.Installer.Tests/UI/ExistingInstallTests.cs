@@ -1,0 +1,88 @@
+extern alias ui;
+
+using System;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using ui::AdminUI.Installer.UI.Services;
+using ui::AdminUI.Installer.UI.States;
+using Xunit;
+
+namespace AdminUI.Installer.Tests.UI
+{
+    public class ExistingInstallTests
+    {
+        private const string Root = @"C:\Apps\AdminUI";
+
+        private static string WebConfig(params (string Name, string Value)[] variables)
+        {
+            var elements = string.Join(string.Empty, Array.ConvertAll(variables, v => $"<environmentVariable name=\"{v.Name}\" value=\"{v.Value}\" />"));
+            return "<configuration><system.webServer><aspNetCore stdoutLogEnabled=\"false\" stdoutLogFile=\"D:\\logs\\\">"
+                + $"<environmentVariables>{elements}</environmentVariables></aspNetCore></system.webServer></configuration>";
+        }
+
+        private static InstallerHarness ExistingInstall(Version installed)
+        {
+            var harness = new InstallerHarness();
+            harness.Registry.Values[RegistryManager.ProgramLocation] = Root;
+            harness.Registry.Values[RegistryManager.UISiteName] = "AdminUI Site";
+            harness.Registry.Values[RegistryManager.ApiSiteName] = "AdminUI Api Site";
+            harness.Bundle.RequestedOperation = RelatedOperation.MajorUpgrade;
+            harness.Bundle.InstalledVersion = installed;
+            harness.Bundle.BundledVersion = new Version(7, 0);
+            return harness;
+        }
+
+        [Theory]
+        [InlineData("Upgrade")]
+        [InlineData("Modify")]
+        public void UpgradeAndModify_ReadTheInstalledAppSettings(string entry)
+        {
+            var harness = ExistingInstall(new Version(6, 5));
+            harness.ExistingInstall.Add(Root + @"\Web.config", WebConfig());
+            harness.ExistingInstall.Add(Root + @"\appsettings.json",
+                "{\"IdentityConnectionString\":\"id-cs\",\"IdentityServerConnectionString\":\"is-cs\",\"AuditRecordsConnectionString\":\"audit-cs\","
+                + "\"DbProvider\":\"MySql\",\"LicenseKey\":\"key\",\"UiUrl\":\"https://admin.local:5443\",\"AuthorityUrl\":\"https://auth.local:5003\"}");
+
+            if (entry == "Upgrade")
+            {
+                harness.GoTo<IUpgrade>();
+                harness.Wizard.CurrentStateViewModel.Loaded();
+                Assert.Equal(Root, harness.Settings.InstallLocation);
+                Assert.Equal("AdminUI Site", harness.Settings.AdminUiSettings.PreviousUIWebsiteName);
+            }
+            else
+            {
+                harness.Shell.Action = LaunchAction.Modify;
+                harness.GoTo<IModifyInstall>();
+                harness.Wizard.ViewModel.RunMigrations.Execute(null);
+                Assert.IsAssignableFrom<ISuccess>(harness.Wizard.CurrentState);
+                Assert.True(harness.Wizard.ModifyMode);
+            }
+
+            var settings = harness.Settings;
+            Assert.Equal(("id-cs", "is-cs", "is-cs", "audit-cs"), (settings.IdentityConnectionString, settings.IdentityServerConnectionString, settings.OperationalConnectionString, settings.AdminUiSettings.AuditConnectionString));
+            Assert.Equal(("MySql", "key"), (settings.DbProvider, settings.AdminUiSettings.LicenseKey));
+            Assert.Equal(("https", "admin.local", 5443), (settings.AdminUiSettings.UIScheme, settings.AdminUiSettings.UIHostname, settings.AdminUiSettings.UIPort));
+            Assert.Equal(("https", "auth.local", 5003), (settings.AuthoritySettings.Scheme, settings.AuthoritySettings.Hostname, settings.AuthoritySettings.Port));
+            Assert.Equal((false, @"D:\logs\"), (settings.AdminUiSettings.LogsEnabled, settings.AdminUiSettings.LogLocation));
+            Assert.False(settings.RequiresSameSiteIISProcessing);
+        }
+
+        [Fact]
+        public void SameSiteUpgrade_ReadsTheSeparateApiAndUiConfigs()
+        {
+            var harness = ExistingInstall(new Version(6, 2));
+            harness.ExistingInstall.Add(Root + @"\Api\Web.config", WebConfig(("DbProvider", "PostgreSql"), ("IdentityConnectionString", "id-cs"), ("IdentityServerConnectionString", "is-cs"), ("AuthorityUrl", "https://auth.local:5003")));
+            harness.ExistingInstall.Add(Root + @"\Ui\Web.config", WebConfig(("UiUrl", "http://admin.local:8080"), ("AdminUIClientId", "old_ui")));
+
+            harness.GoTo<ISameSiteUpgrade>();
+            harness.Wizard.CurrentStateViewModel.Loaded();
+
+            var settings = harness.Settings;
+            Assert.True(settings.RequiresSameSiteIISProcessing);
+            Assert.Equal(("AdminUI Site", "AdminUI Api Site"), (settings.AdminUiSettings.UIWebsiteName, settings.AdminUiSettings.APIWebsiteName));
+            Assert.Equal(("PostgreSql", "id-cs", "is-cs"), (settings.DbProvider, settings.IdentityConnectionString, settings.IdentityServerConnectionString));
+            Assert.Equal(("http", "admin.local", 8080), (settings.AdminUiSettings.UIScheme, settings.AdminUiSettings.UIHostname, settings.AdminUiSettings.UIPort));
+            Assert.Equal(("auth.local", "old_ui"), (settings.AuthoritySettings.Hostname, settings.AdminUiSettings.UIAdminUIClientId));
+        }
+    }
+}
