@@ -59,7 +59,7 @@ namespace Cydetra.Saml.DuendeIdentityServer.Services
       foreach (var clientId in request.ServiceProviderIds)
       {
         var samlSpClient = await this.clientStore.FindClientByIdAsync(clientId);
-        if (samlSpClient.ProtocolType == "saml2p")
+        if (samlSpClient?.ProtocolType == "saml2p")
         {
           samlSpClientIds.Add(clientId);
         }
