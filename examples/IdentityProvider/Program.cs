@@ -78,7 +78,7 @@ app.MapPost("/account/login", async (HttpContext context, ReturnUrlParser return
     await context.SignInAsync("cookie", user);
     await events.RaiseAsync(new UserLoginSuccessEvent(username, username, username));
     return Results.Redirect(returnUrls.IsValidReturnUrl(returnUrl) ? returnUrl : "/");
-}).DisableAntiforgery();
+});
 
 // The host's logout and error pages, where the plug-in sends the browser.
 app.MapGet("/account/logout", async (HttpContext context, IEventService events) =>
