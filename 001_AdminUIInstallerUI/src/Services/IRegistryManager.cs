@@ -10,7 +10,5 @@ namespace AdminUI.Installer.UI.Services
         string ReadAdminUISiteName();
 
         string ReadAdminApiSiteName();
-
-        string ReadAdminUIUrl();
     }
 }

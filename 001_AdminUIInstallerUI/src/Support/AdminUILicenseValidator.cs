@@ -1,4 +1,3 @@
-using System;
 using Cydetra.DynamicAuthenticationProviders.License;
 
 namespace AdminUI.Installer.UI.Support
@@ -10,16 +9,7 @@ namespace AdminUI.Installer.UI.Support
     /// </summary>
     public class AdminUILicenseValidator : IAdminUILicenseValidator
     {
-        private readonly ILicenseHandler licenseHandler;
-
-        public AdminUILicenseValidator() : this(new LicenseHandler())
-        {
-        }
-
-        internal AdminUILicenseValidator(ILicenseHandler licenseHandler)
-        {
-            this.licenseHandler = licenseHandler ?? throw new ArgumentNullException(nameof(licenseHandler));
-        }
+        private readonly ILicenseHandler licenseHandler = new LicenseHandler();
 
         public bool Verify(string license)
         {

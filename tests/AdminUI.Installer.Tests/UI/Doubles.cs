@@ -13,27 +13,21 @@ using ProgressEventArgs = ui::AdminUI.Installer.UI.Models.ProgressEventArgs;
 namespace AdminUI.Installer.Tests.UI
 {
     /// <summary>
-    /// Stands where Burn's engine would: detect runs a given action, plan and apply are recorded.
+    /// Stands where Burn's engine would: plan and apply are recorded.
     /// </summary>
     internal class FakeShellService : IShellService
     {
         public InstallationSettings Settings { get; } = new InstallationSettings();
         public string LastErrorMessage { get; set; }
         public LaunchAction Action { get; set; } = LaunchAction.Install;
-        public Action OnDetect { get; set; } = () => { };
         public List<LaunchAction> Planned { get; } = new List<LaunchAction>();
         public int Applied { get; private set; }
         public List<bool> Quits { get; } = new List<bool>();
-        public List<string> Logged { get; } = new List<string>();
 
         public event EventHandler<ProgressEventArgs> ShellProgress;
-        public event EventHandler BootstrapperErrorOccured;
+        public event EventHandler BootstrapperErrorOccured { add { } remove { } }
 
-        public Task Detect()
-        {
-            this.OnDetect();
-            return Task.CompletedTask;
-        }
+        public Task Detect() => Task.CompletedTask;
 
         public Task Plan(LaunchAction action)
         {
@@ -48,15 +42,15 @@ namespace AdminUI.Installer.Tests.UI
             return Task.CompletedTask;
         }
 
-        public void Log(string message) => this.Logged.Add(message);
+        public void Log(string message)
+        {
+        }
 
         public bool Quit(bool confirmation = true)
         {
             this.Quits.Add(confirmation);
             return true;
         }
-
-        public void RaiseError() => this.BootstrapperErrorOccured?.Invoke(this, EventArgs.Empty);
     }
 
     internal class InlineDispatcher : IDispatcher
@@ -89,7 +83,6 @@ namespace AdminUI.Installer.Tests.UI
         public string ReadAdminUIProgramLocation() => this.Read(RegistryManager.ProgramLocation);
         public string ReadAdminUISiteName() => this.Read(RegistryManager.UISiteName);
         public string ReadAdminApiSiteName() => this.Read(RegistryManager.ApiSiteName);
-        public string ReadAdminUIUrl() => this.Read(RegistryManager.UIUrl);
 
         private string Read(string name) => this.Values.TryGetValue(name, out var value) ? value : null;
     }
