@@ -38,20 +38,18 @@ namespace AdminUI.Installer.Tests.UI
 
         public List<LaunchAction> Plans { get; } = new List<LaunchAction>();
 
-        public int ExitCode { get; private set; } = -1;
-
         /// <summary>
-        /// A shell service over a bootstrapper application driven by this engine; its launch
-        /// action is the one given, as Burn's command line would set it.
+        /// A shell service over a bootstrapper application driven by this engine, for an install
+        /// as Burn's command line would set it.
         /// </summary>
-        public static (ShellService Shell, BurnEngineDouble Engine) Create(Bundle bundle, LaunchAction action = LaunchAction.Install)
+        public static (ShellService Shell, BurnEngineDouble Engine) Create(Bundle bundle)
         {
             var application = new TestBootstrapper();
             var engine = new BurnEngineDouble(application);
             var burnEngine = typeof(Engine).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(IBootstrapperEngine) }, null)
                 .Invoke(new object[] { engine });
             typeof(BootstrapperApplication).GetProperty(nameof(BootstrapperApplication.Engine)).GetSetMethod(true).Invoke(application, new[] { burnEngine });
-            return (new LaunchShellService(application, bundle, action), engine);
+            return (new InstallShellService(application, bundle), engine);
         }
 
         public void Detect(IntPtr hwndParent) => Task.Run(() =>
@@ -91,7 +89,9 @@ namespace AdminUI.Installer.Tests.UI
             this.Application.OnApplyComplete(0, ApplyRestart.None);
         });
 
-        public void Quit(int dwExitCode) => this.ExitCode = dwExitCode;
+        public void Quit(int dwExitCode)
+        {
+        }
 
         public void Log(LogLevel level, string wzMessage)
         {
@@ -157,16 +157,13 @@ namespace AdminUI.Installer.Tests.UI
         /// <summary>
         /// Burn sets the launch action from its command line, which a test cannot build.
         /// </summary>
-        private sealed class LaunchShellService : ShellService
+        private sealed class InstallShellService : ShellService
         {
-            private readonly LaunchAction action;
-
-            public LaunchShellService(BootstrapperApplication bootstrapper, Bundle bundle, LaunchAction action) : base(bootstrapper, bundle)
+            public InstallShellService(BootstrapperApplication bootstrapper, Bundle bundle) : base(bootstrapper, bundle)
             {
-                this.action = action;
             }
 
-            public override LaunchAction Action => this.action;
+            public override LaunchAction Action => LaunchAction.Install;
         }
     }
 }
