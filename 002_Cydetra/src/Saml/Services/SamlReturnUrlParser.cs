@@ -29,11 +29,6 @@ public class SamlReturnUrlParser : ISamlReturnUrlParser
         this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
     }
 
-    public Task<ValidatedSamlMessage> Parse(string returnUrl)
-    {
-        return this.ParseIntoValidatedRequest(returnUrl);
-    }
-
     public bool IsValidReturnUrl(string returnUrl)
     {
         if (string.IsNullOrWhiteSpace(returnUrl) || !returnUrl.IsLocalUrl())
