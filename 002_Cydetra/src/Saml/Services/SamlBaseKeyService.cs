@@ -20,15 +20,7 @@ public abstract class SamlBaseKeyService : ISamlKeyService
         return this.GetSigningCredentialsFromKeyStore();
     }
 
-    /// <summary>
-    /// By default the signing key is the only validation key.
-    /// </summary>
-    public virtual async Task<IEnumerable<SamlSecurityKey>> GetValidationKeys()
-    {
-        var credentials = await this.GetSigningCredentialsFromKeyStore();
-        var key = this.CreateSamlSecurityKey(credentials?.Key, credentials?.Algorithm);
-        return key == null ? new List<SamlSecurityKey>() : new List<SamlSecurityKey> { key };
-    }
+    public abstract Task<IEnumerable<SamlSecurityKey>> GetValidationKeys();
 
     protected abstract Task<SigningCredentials> GetSigningCredentialsFromKeyStore();
 
@@ -42,11 +34,6 @@ public abstract class SamlBaseKeyService : ISamlKeyService
             return null;
         }
 
-        if (SignatureMethods.TryGetValue(signingAlgorithm, out var signatureMethod))
-        {
-            return new SamlSecurityKey(key, signatureMethod);
-        }
-
-        return SignatureMethods.Values.Contains(signingAlgorithm) ? new SamlSecurityKey(key, signingAlgorithm) : null;
+        return SignatureMethods.TryGetValue(signingAlgorithm, out var signatureMethod) ? new SamlSecurityKey(key, signatureMethod) : null;
     }
 }
