@@ -11,7 +11,7 @@ public class SamlSignOnRequestData
     public string RelayState { get; set; }
 
     /// <summary>
-    /// The AuthnRequest XML; null for an identity-provider-initiated sign-on.
+    /// The AuthnRequest XML.
     /// </summary>
     public string RequestXml { get; set; }
 

@@ -63,7 +63,7 @@ public class SamlPersistedGrantService : ISamlPersistedGrantService
             BindingType = data.BindingType,
             RelayState = data.RelayState,
             DecodedRawSamlMessage = data.RequestXml,
-            Message = data.RequestXml == null ? null : new SamlRequest(data.RequestXml),
+            Message = new SamlRequest(data.RequestXml),
             ResponseDestination = data.ResponseDestination,
             Client = new SamlStoredClient(data)
         };
