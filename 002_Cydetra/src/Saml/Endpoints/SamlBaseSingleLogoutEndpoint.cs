@@ -34,7 +34,6 @@ public abstract class SamlBaseSingleLogoutEndpoint : ISamlEndpoint
     private readonly ISamlIdentityServerLogoutMessageStore logoutMessageStore;
     private readonly ISamlPathConfiguration pathConfiguration;
     private readonly ISamlIterativeSloService iterativeSloService;
-    private readonly SamlIdpOptions options;
     private readonly ILogger<SamlBaseSingleLogoutEndpoint> logger;
 
     protected SamlBaseSingleLogoutEndpoint(
@@ -63,7 +62,7 @@ public abstract class SamlBaseSingleLogoutEndpoint : ISamlEndpoint
         this.logoutMessageStore = logoutMessageStore ?? throw new ArgumentNullException(nameof(logoutMessageStore));
         this.pathConfiguration = pathConfiguration ?? throw new ArgumentNullException(nameof(pathConfiguration));
         this.iterativeSloService = iterativeSloService ?? throw new ArgumentNullException(nameof(iterativeSloService));
-        this.options = options ?? throw new ArgumentNullException(nameof(options));
+        if (options == null) throw new ArgumentNullException(nameof(options));
         this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
     }
 
