@@ -1,12 +1,10 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using Microsoft.IdentityModel.Tokens;
-using Microsoft.IdentityModel.Tokens.Saml2;
 using Microsoft.IdentityModel.Xml;
 using KeyInfo = Microsoft.IdentityModel.Xml.KeyInfo;
 using Reference = System.Security.Cryptography.Xml.Reference;
@@ -14,15 +12,14 @@ using Reference = System.Security.Cryptography.Xml.Reference;
 namespace Cydetra.IdentityModel.Metadata
 {
     /// <summary>
-    /// Writes entity and entities descriptors as SAML 2.0 metadata, in the element order of the
-    /// OASIS metadata schema. A descriptor with SigningCredentials gets an ID and an enveloped
-    /// signature as its first child.
+    /// Writes an entity descriptor as SAML 2.0 metadata, in the element order of the OASIS
+    /// metadata schema. A descriptor with SigningCredentials gets an ID and an enveloped signature
+    /// as its first child.
     /// </summary>
     public class MetadataSerializer
     {
         private const string Namespace = "urn:oasis:names:tc:SAML:2.0:metadata";
         private const string Prefix = "md";
-        private const string AssertionNamespace = "urn:oasis:names:tc:SAML:2.0:assertion";
         private const string XmlNamespace = "http://www.w3.org/XML/1998/namespace";
 
         public void WriteMetadata(XmlWriter writer, MetadataBase metadata)
@@ -66,37 +63,12 @@ namespace Cydetra.IdentityModel.Metadata
 
         private void WriteMetadataElement(XmlWriter writer, MetadataBase metadata, string id)
         {
-            switch (metadata)
+            if (metadata is not EntityDescriptor entityDescriptor)
             {
-                case EntityDescriptor entityDescriptor:
-                    WriteEntityDescriptor(writer, entityDescriptor, id);
-                    break;
-                case EntitiesDescriptor entitiesDescriptor:
-                    WriteEntitiesDescriptor(writer, entitiesDescriptor, id);
-                    break;
-                default:
-                    throw new MetadataSerializationException($"Unsupported metadata type '{metadata.GetType().Name}'");
-            }
-        }
-
-        private void WriteEntitiesDescriptor(XmlWriter writer, EntitiesDescriptor entitiesDescriptor, string id)
-        {
-            writer.WriteStartElement(Prefix, "EntitiesDescriptor", Namespace);
-            writer.WriteAttributeIfPresent("ID", null, id);
-            writer.WriteAttributeIfPresent("Name", null, entitiesDescriptor.Name);
-            WriteCustomAttributes(writer, entitiesDescriptor);
-
-            foreach (var entity in entitiesDescriptor.ChildEntities ?? Enumerable.Empty<EntityDescriptor>())
-            {
-                WriteEntityDescriptor(writer, entity, null);
+                throw new MetadataSerializationException($"Unsupported metadata type '{metadata.GetType().Name}'");
             }
 
-            foreach (var group in entitiesDescriptor.ChildEntityGroups ?? Enumerable.Empty<EntitiesDescriptor>())
-            {
-                WriteEntitiesDescriptor(writer, group, null);
-            }
-
-            writer.WriteEndElement();
+            WriteEntityDescriptor(writer, entityDescriptor, id);
         }
 
         private void WriteEntityDescriptor(XmlWriter writer, EntityDescriptor entityDescriptor, string id)
@@ -154,11 +126,6 @@ namespace Cydetra.IdentityModel.Metadata
             foreach (var endpoint in descriptor.SingleSignOnServices)
             {
                 WriteEndpoint(writer, "SingleSignOnService", endpoint);
-            }
-
-            foreach (var attribute in descriptor.SupportedAttributes)
-            {
-                WriteAttribute(writer, attribute);
             }
 
             writer.WriteEndElement();
@@ -224,14 +191,6 @@ namespace Cydetra.IdentityModel.Metadata
 
             WriteCustomAttributes(writer, keyDescriptor);
             DSigSerializer.Default.WriteKeyInfo(writer, keyDescriptor.KeyInfo);
-
-            foreach (var method in keyDescriptor.EncryptionMethods)
-            {
-                writer.WriteStartElement(Prefix, "EncryptionMethod", Namespace);
-                writer.WriteAttributeIfPresent("Algorithm", null, method.Algorithm);
-                writer.WriteEndElement();
-            }
-
             writer.WriteEndElement();
         }
 
@@ -245,7 +204,6 @@ namespace Cydetra.IdentityModel.Metadata
             writer.WriteStartElement(Prefix, elementName, Namespace);
             writer.WriteAttributeIfPresent("Binding", null, endpoint.Binding);
             writer.WriteAttributeIfPresent("Location", null, endpoint.Location);
-            writer.WriteAttributeIfPresent("ResponseLocation", null, endpoint.ResponseLocation);
             if (endpoint is IndexedEndpoint indexedEndpoint)
             {
                 writer.WriteAttributeString("index", XmlConvert.ToString(indexedEndpoint.Index));
@@ -253,20 +211,6 @@ namespace Cydetra.IdentityModel.Metadata
             }
 
             WriteCustomAttributes(writer, endpoint);
-            writer.WriteEndElement();
-        }
-
-        private static void WriteAttribute(XmlWriter writer, Saml2Attribute attribute)
-        {
-            writer.WriteStartElement("saml2", "Attribute", AssertionNamespace);
-            writer.WriteAttributeString("Name", attribute.Name);
-            writer.WriteAttributeIfPresent("NameFormat", null, attribute.NameFormat);
-            writer.WriteAttributeIfPresent("FriendlyName", null, attribute.FriendlyName);
-            foreach (var value in attribute.Values)
-            {
-                writer.WriteElementString("saml2", "AttributeValue", AssertionNamespace, value);
-            }
-
             writer.WriteEndElement();
         }
 
@@ -329,32 +273,23 @@ namespace Cydetra.IdentityModel.Metadata
         private static void Sign(XmlElement element, SigningCredentials credentials, string id)
         {
             var certificate = (credentials.Key as X509SecurityKey)?.Certificate;
-            AsymmetricAlgorithm key = credentials.Key switch
-            {
-                X509SecurityKey => certificate.GetRSAPrivateKey(),
-                RsaSecurityKey rsaKey => rsaKey.Rsa ?? RSA.Create(rsaKey.Parameters),
-                _ => null
-            };
-
+            var key = certificate?.GetRSAPrivateKey();
             if (key == null)
             {
-                throw new MetadataSerializationException("Metadata signing needs an RSA private key");
+                throw new MetadataSerializationException("Metadata signing needs a certificate with an RSA private key");
             }
 
             var signedXml = new SignedXml(element) { SigningKey = key };
             signedXml.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
             signedXml.SignedInfo.SignatureMethod = ToXmlDsigUri(credentials.Algorithm);
 
-            var reference = new Reference("#" + id) { DigestMethod = ToXmlDsigUri(credentials.Digest ?? SecurityAlgorithms.Sha256) };
+            var reference = new Reference("#" + id) { DigestMethod = ToXmlDsigUri(credentials.Digest) };
             reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
             reference.AddTransform(new XmlDsigExcC14NTransform());
             signedXml.AddReference(reference);
 
-            if (certificate != null)
-            {
-                signedXml.KeyInfo = new System.Security.Cryptography.Xml.KeyInfo();
-                signedXml.KeyInfo.AddClause(new KeyInfoX509Data(certificate));
-            }
+            signedXml.KeyInfo = new System.Security.Cryptography.Xml.KeyInfo();
+            signedXml.KeyInfo.AddClause(new KeyInfoX509Data(certificate));
 
             signedXml.ComputeSignature();
 
@@ -371,11 +306,7 @@ namespace Cydetra.IdentityModel.Metadata
             return algorithm switch
             {
                 SecurityAlgorithms.RsaSha256 => SignedXml.XmlDsigRSASHA256Url,
-                SecurityAlgorithms.RsaSha384 => SignedXml.XmlDsigRSASHA384Url,
-                SecurityAlgorithms.RsaSha512 => SignedXml.XmlDsigRSASHA512Url,
                 SecurityAlgorithms.Sha256 => SignedXml.XmlDsigSHA256Url,
-                SecurityAlgorithms.Sha384 => SignedXml.XmlDsigSHA384Url,
-                SecurityAlgorithms.Sha512 => SignedXml.XmlDsigSHA512Url,
                 _ => algorithm
             };
         }
