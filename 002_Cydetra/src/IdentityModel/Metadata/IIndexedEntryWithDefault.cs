@@ -1,9 +1,10 @@
-namespace Cydetra.IdentityModel.Metadata;
-
-/// <summary>
-/// An indexed metadata entry that may be marked as the default.
-/// </summary>
-public interface IIndexedEntryWithDefault
+namespace Cydetra.IdentityModel.Metadata
 {
-    bool? IsDefault { get; set; }
+    /// <summary>
+    /// An indexed metadata entry that may be marked as the default.
+    /// </summary>
+    public interface IIndexedEntryWithDefault
+    {
+        bool? IsDefault { get; set; }
+    }
 }

@@ -2,6 +2,9 @@ using System.Security.Claims;
 
 namespace Cydetra.Saml.Extensions;
 
+/// <summary>
+/// Checks on the user a request carries.
+/// </summary>
 public static class ClaimsPrincipalExtensions
 {
     /// <summary>

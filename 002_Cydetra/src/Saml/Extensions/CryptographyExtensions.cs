@@ -3,6 +3,9 @@ using System.Security.Cryptography.Xml;
 
 namespace Cydetra.Saml.Extensions;
 
+/// <summary>
+/// The RSA signature descriptions used to sign and check redirect binding signatures.
+/// </summary>
 public static class CryptographyExtensions
 {
     /// <summary>
