@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Cydetra.DynamicAuthenticationProviders;
 using Cydetra.DynamicAuthenticationProviders.Caching;
@@ -7,6 +6,7 @@ using Cydetra.DynamicAuthenticationProviders.License;
 using Cydetra.DynamicAuthenticationProviders.Serializers;
 using Cydetra.DynamicAuthenticationProviders.Services;
 using Cydetra.DynamicAuthenticationProviders.Stores;
+using Cydetra.Tests.Saml;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.OpenIdConnect;
 using Microsoft.Extensions.DependencyInjection;
@@ -130,9 +130,7 @@ public class DynamicProvidersTests
         Assert.Equal(options.Scope, back.Scope);
         Assert.False(back.UsePkce);
 
-        using var rsa = RSA.Create(2048);
-        using var cert = new CertificateRequest("CN=convert", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-            .CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
+        using var cert = TestCertificate.Create("convert");
         var certBack = JsonConvert.DeserializeObject<X509Certificate2>(JsonConvert.SerializeObject(cert, settings), settings);
         Assert.Equal(cert.Thumbprint, certBack.Thumbprint);
         Assert.True(certBack.HasPrivateKey);

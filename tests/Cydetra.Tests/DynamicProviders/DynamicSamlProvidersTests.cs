@@ -1,10 +1,10 @@
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 using Cydetra.DynamicAuthenticationProviders;
 using Cydetra.DynamicAuthenticationProviders.Configuration;
 using Cydetra.DynamicAuthenticationProviders.Saml.Serializers;
 using Cydetra.DynamicAuthenticationProviders.Stores;
+using Cydetra.Tests.Saml;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
@@ -15,17 +15,10 @@ namespace Cydetra.Tests.DynamicProviders;
 
 public class DynamicSamlProvidersTests
 {
-    private static X509Certificate2 Certificate()
-    {
-        using var rsa = RSA.Create(2048);
-        return new CertificateRequest("CN=idp", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-            .CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
-    }
-
     [Fact]
     public async Task JsonStore_GivesStoredSamlSchemeWithItsSettings_AndTheAugmentersLicence()
     {
-        using var idpCert = Certificate();
+        using var idpCert = TestCertificate.Create("idp");
         var path = Path.GetTempFileName();
         File.WriteAllText(path, $$"""
             [ { "Name": "saml-idp", "DisplayName": "SAML IdP",
@@ -67,7 +60,7 @@ public class DynamicSamlProvidersTests
         var settings = new DynamicAuthenticationSchemeOptions().SerializerSettings;
         settings.Converters.Add(new SamlEndpointConverter());
         settings.Converters.Add(new Saml2pAuthenticationOptionsConverter());
-        using var idpCert = Certificate();
+        using var idpCert = TestCertificate.Create("idp");
         var options = new Saml2pAuthenticationOptions
         {
             CallbackPath = "/acs",

@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
@@ -15,9 +13,7 @@ public class Saml2pRegistrationTests
     [Fact]
     public async Task AddSaml2p_BuildsAContainerThatValidatesOnBuild_AndCreatesTheHandler()
     {
-        using var rsa = RSA.Create(2048);
-        using var idpCert = new CertificateRequest("CN=idp.test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        using var idpCert = TestCertificate.Create("idp.test");
         var services = new ServiceCollection().AddLogging();
         services.AddAuthentication().AddCookie().AddSaml2p(o =>
         {

@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 using Cydetra.IdentityModel.Metadata;
@@ -18,20 +17,13 @@ namespace Cydetra.Tests.Saml;
 
 public class SamlSignatureTests
 {
-    private static X509Certificate2 CreateCertificate()
-    {
-        using var rsa = RSA.Create(2048);
-        return new CertificateRequest("CN=sp.test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
-    }
-
     private static Microsoft.Extensions.DependencyInjection.ServiceProvider CreateServices() =>
         new ServiceCollection().AddLogging().AddSamlSpCoreRegistrations().BuildServiceProvider();
 
     [Fact]
     public async Task SignedMessage_PassesValidation_AndFailsOnceAltered()
     {
-        using var certificate = CreateCertificate();
+        using var certificate = TestCertificate.Create("sp.test");
         using var services = CreateServices();
         using var scope = services.CreateScope();
         var signingService = scope.ServiceProvider.GetRequiredService<ISamlSigningService>();
@@ -61,7 +53,7 @@ public class SamlSignatureTests
     [Fact]
     public async Task SignedSpMetadata_PassesTheMetadataSignatureCheck_AndFailsOnceAltered()
     {
-        using var certificate = CreateCertificate();
+        using var certificate = TestCertificate.Create("sp.test");
         using var services = CreateServices();
         using var scope = services.CreateScope();
         var context = new DefaultHttpContext();

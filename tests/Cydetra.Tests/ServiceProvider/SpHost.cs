@@ -13,6 +13,7 @@ using Cydetra.Saml.Configuration;
 using Cydetra.Saml.Extensions;
 using Cydetra.Saml.Models;
 using Cydetra.Saml.Services;
+using Cydetra.Tests.Saml;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -34,7 +35,7 @@ internal sealed class SpHost : IDisposable
     public const string SpId = "https://sp.test/saml", IdpId = "https://idp.test", Sso = "https://idp.test/sso",
         Slo = "https://idp.test/slo", IdpArs = "https://idp.test/ars", Acs = "https://localhost/saml/acs", SloPath = "https://localhost/saml/slo";
 
-    public static readonly X509Certificate2 IdpCert = MakeCert("idp"), SpCert = MakeCert("sp"), OtherCert = MakeCert("other");
+    public static readonly X509Certificate2 IdpCert = TestCertificate.Create("idp"), SpCert = TestCertificate.Create("sp"), OtherCert = TestCertificate.Create("other");
 
     private readonly IHost host;
     private readonly Dictionary<string, string> cookies = new();
@@ -197,13 +198,6 @@ internal sealed class SpHost : IDisposable
             CipherData = new CipherData(EncryptedXml.EncryptKey(aes.Key, recipient.GetRSAPublicKey()!, true))
         }));
         return data.GetXml();
-    }
-
-    private static X509Certificate2 MakeCert(string name)
-    {
-        using var rsa = RSA.Create(2048);
-        var request = new CertificateRequest("CN=" + name, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30));
     }
 
     /// <summary>The SP's back channel: the IdP's artifact resolution service over SOAP.</summary>

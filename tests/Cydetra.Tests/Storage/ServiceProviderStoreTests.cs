@@ -1,10 +1,9 @@
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.DbContexts;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Extensions;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Mappers;
 using Cydetra.Saml.Models;
 using Cydetra.Saml.Stores;
+using Cydetra.Tests.Saml;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -39,18 +38,11 @@ public sealed class ServiceProviderStoreTests : IDisposable
         this.connection.Dispose();
     }
 
-    private static X509Certificate2 Certificate(string name)
-    {
-        using var rsa = RSA.Create(2048);
-        var request = new CertificateRequest($"CN={name}", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
-    }
-
     [Fact]
     public async Task SavedServiceProviders_ComeBackFromTheStoreAsModels()
     {
-        var signing = Certificate("signing");
-        var encryption = Certificate("encryption");
+        var signing = TestCertificate.Create("signing");
+        var encryption = TestCertificate.Create("encryption");
         this.context.ServiceProviders.AddRange(
             new PartnerModel
             {
