@@ -1,6 +1,9 @@
 // Stand-in for IdentityServer's events about API, client, backchannel and device authentication.
 namespace Duende.IdentityServer.Events;
 
+/// <summary>
+/// An API authenticated at an endpoint.
+/// </summary>
 public class ApiAuthenticationSuccessEvent : Event
 {
     public ApiAuthenticationSuccessEvent(string apiName)
@@ -12,6 +15,9 @@ public class ApiAuthenticationSuccessEvent : Event
     public string ApiName { get; set; }
 }
 
+/// <summary>
+/// An API failed to authenticate at an endpoint.
+/// </summary>
 public class ApiAuthenticationFailureEvent : Event
 {
     public ApiAuthenticationFailureEvent(string apiName, string message)
@@ -23,6 +29,9 @@ public class ApiAuthenticationFailureEvent : Event
     public string ApiName { get; set; }
 }
 
+/// <summary>
+/// A client authenticated at an endpoint.
+/// </summary>
 public class ClientAuthenticationSuccessEvent : Event
 {
     public ClientAuthenticationSuccessEvent(string clientId)
@@ -34,6 +43,9 @@ public class ClientAuthenticationSuccessEvent : Event
     public string ClientId { get; set; }
 }
 
+/// <summary>
+/// A client failed to authenticate at an endpoint.
+/// </summary>
 public class ClientAuthenticationFailureEvent : Event
 {
     public ClientAuthenticationFailureEvent(string clientId, string message)
@@ -45,6 +57,9 @@ public class ClientAuthenticationFailureEvent : Event
     public string ClientId { get; set; }
 }
 
+/// <summary>
+/// A backchannel authentication request was accepted.
+/// </summary>
 public class BackchannelAuthenticationSuccessEvent : Event
 {
     public BackchannelAuthenticationSuccessEvent(string clientId, string clientName, string endpoint)
@@ -62,6 +77,9 @@ public class BackchannelAuthenticationSuccessEvent : Event
     public string Endpoint { get; set; }
 }
 
+/// <summary>
+/// A backchannel authentication request was refused.
+/// </summary>
 public class BackchannelAuthenticationFailureEvent : Event
 {
     public BackchannelAuthenticationFailureEvent(string clientId, string clientName, string endpoint, string error)
@@ -79,6 +97,9 @@ public class BackchannelAuthenticationFailureEvent : Event
     public string Endpoint { get; set; }
 }
 
+/// <summary>
+/// A device authorization request was accepted.
+/// </summary>
 public class DeviceAuthorizationSuccessEvent : Event
 {
     public DeviceAuthorizationSuccessEvent(string clientId, string clientName, string endpoint)
@@ -96,6 +117,9 @@ public class DeviceAuthorizationSuccessEvent : Event
     public string Endpoint { get; set; }
 }
 
+/// <summary>
+/// A device authorization request was refused.
+/// </summary>
 public class DeviceAuthorizationFailureEvent : Event
 {
     public DeviceAuthorizationFailureEvent(string clientId, string clientName, string endpoint, string error)

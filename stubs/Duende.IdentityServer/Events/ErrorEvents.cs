@@ -1,6 +1,9 @@
 // Stand-in for IdentityServer's error events: unhandled exceptions and invalid client or provider configuration.
 namespace Duende.IdentityServer.Events;
 
+/// <summary>
+/// An exception nobody handled.
+/// </summary>
 public class UnhandledExceptionEvent : Event
 {
     public UnhandledExceptionEvent(Exception ex)
@@ -12,6 +15,9 @@ public class UnhandledExceptionEvent : Event
     public string Details { get; set; }
 }
 
+/// <summary>
+/// A client's configuration is invalid.
+/// </summary>
 public class InvalidClientConfigurationEvent : Event
 {
     public InvalidClientConfigurationEvent(string clientId, string errorMessage)
@@ -23,6 +29,9 @@ public class InvalidClientConfigurationEvent : Event
     public string ClientId { get; set; }
 }
 
+/// <summary>
+/// A dynamic identity provider's configuration is invalid.
+/// </summary>
 public class InvalidIdentityProviderConfiguration : Event
 {
     public InvalidIdentityProviderConfiguration(string scheme, string errorMessage)

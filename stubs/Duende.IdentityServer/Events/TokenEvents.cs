@@ -1,6 +1,9 @@
 // Stand-in for IdentityServer's events about tokens: issued, refused, revoked and introspected.
 namespace Duende.IdentityServer.Events;
 
+/// <summary>
+/// A token was issued to a client.
+/// </summary>
 public class TokenIssuedSuccessEvent : Event
 {
     protected TokenIssuedSuccessEvent()
@@ -17,6 +20,9 @@ public class TokenIssuedSuccessEvent : Event
     public string SubjectId { get; set; }
 }
 
+/// <summary>
+/// A token request was refused.
+/// </summary>
 public class TokenIssuedFailureEvent : Event
 {
     protected TokenIssuedFailureEvent()
@@ -37,6 +43,9 @@ public class TokenIssuedFailureEvent : Event
     public string ErrorDescription { get; set; }
 }
 
+/// <summary>
+/// A client revoked a token.
+/// </summary>
 public class TokenRevokedSuccessEvent : Event
 {
     public TokenRevokedSuccessEvent(string clientId, string clientName)
@@ -51,6 +60,9 @@ public class TokenRevokedSuccessEvent : Event
     public string ClientName { get; set; }
 }
 
+/// <summary>
+/// An API introspected a token.
+/// </summary>
 public class TokenIntrospectionSuccessEvent : Event
 {
     public TokenIntrospectionSuccessEvent(string apiName)
@@ -62,6 +74,9 @@ public class TokenIntrospectionSuccessEvent : Event
     public string ApiName { get; set; }
 }
 
+/// <summary>
+/// A token introspection failed.
+/// </summary>
 public class TokenIntrospectionFailureEvent : Event
 {
     public TokenIntrospectionFailureEvent(string apiName, string errorMessage)

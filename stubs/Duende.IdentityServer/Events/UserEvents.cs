@@ -1,6 +1,9 @@
 // Stand-in for IdentityServer's events about users: sign-in, sign-out, consent and revoked grants.
 namespace Duende.IdentityServer.Events;
 
+/// <summary>
+/// A user signed in.
+/// </summary>
 public class UserLoginSuccessEvent : Event
 {
     public UserLoginSuccessEvent(string username, string subjectId, string name, bool interactive = true, string clientId = null)
@@ -24,6 +27,9 @@ public class UserLoginSuccessEvent : Event
     public string ClientId { get; set; }
 }
 
+/// <summary>
+/// A user failed to sign in.
+/// </summary>
 public class UserLoginFailureEvent : Event
 {
     public UserLoginFailureEvent(string username, string error, bool interactive = true, string clientId = null)
@@ -41,6 +47,9 @@ public class UserLoginFailureEvent : Event
     public string ClientId { get; set; }
 }
 
+/// <summary>
+/// A user signed out.
+/// </summary>
 public class UserLogoutSuccessEvent : Event
 {
     public UserLogoutSuccessEvent(string subjectId, string name)
@@ -55,6 +64,9 @@ public class UserLogoutSuccessEvent : Event
     public string DisplayName { get; set; }
 }
 
+/// <summary>
+/// A user granted a client consent.
+/// </summary>
 public class ConsentGrantedEvent : Event
 {
     public ConsentGrantedEvent(string subjectId, string clientId)
@@ -69,6 +81,9 @@ public class ConsentGrantedEvent : Event
     public string ClientId { get; set; }
 }
 
+/// <summary>
+/// A user denied a client consent.
+/// </summary>
 public class ConsentDeniedEvent : Event
 {
     public ConsentDeniedEvent(string subjectId, string clientId)
@@ -83,6 +98,9 @@ public class ConsentDeniedEvent : Event
     public string ClientId { get; set; }
 }
 
+/// <summary>
+/// A user revoked a client's grants.
+/// </summary>
 public class GrantsRevokedEvent : Event
 {
     public GrantsRevokedEvent(string subjectId, string clientId)

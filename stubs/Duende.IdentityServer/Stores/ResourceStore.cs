@@ -31,6 +31,9 @@ public class InMemoryResourcesStore : IResourceStore
     }
 }
 
+/// <summary>
+/// Lookups over the resource store.
+/// </summary>
 public static class IResourceStoreExtensions
 {
     /// <summary>

@@ -4,6 +4,9 @@ using Duende.IdentityServer.Models;
 
 namespace Duende.IdentityServer.EntityFramework.Mappers;
 
+/// <summary>
+/// Maps identity provider rows to models.
+/// </summary>
 public static class IdentityProviderMappers
 {
     /// <summary>

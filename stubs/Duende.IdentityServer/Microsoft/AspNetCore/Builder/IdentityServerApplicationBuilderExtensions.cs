@@ -1,6 +1,9 @@
 // Stand-in for IdentityServer's pipeline entry: UseIdentityServer().
 namespace Microsoft.AspNetCore.Builder;
 
+/// <summary>
+/// The host's pipeline entry.
+/// </summary>
 public static class IdentityServerApplicationBuilderExtensions
 {
     /// <summary>

@@ -7,6 +7,9 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
+/// <summary>
+/// The builder methods that fill the host's stores.
+/// </summary>
 public static class IdentityServerBuilderExtensions
 {
     /// <summary>

@@ -17,6 +17,9 @@ public interface IIdentityServerBuilder
     IServiceCollection Services { get; }
 }
 
+/// <summary>
+/// The builder AddIdentityServer() returns.
+/// </summary>
 public class IdentityServerBuilder : IIdentityServerBuilder
 {
     public IdentityServerBuilder(IServiceCollection services)
