@@ -120,11 +120,6 @@ public class SamlSingleSignOnEndpoint : ISamlEndpoint
     private async Task<ISamlEndpointResult> Respond(ValidatedSamlMessage request, string storedRequestId)
     {
         var interaction = await this.interactionGenerator.ProcessInteraction(request);
-        if (interaction.IsError)
-        {
-            return await this.Error(request, interaction.Error, interaction.ErrorDescription);
-        }
-
         if (interaction.IsLogin)
         {
             storedRequestId ??= await this.persistedGrantService.StoreSignOnRequest(request);

@@ -19,10 +19,4 @@ public class SamlInteractionResponse
     /// The user must sign in (again).
     /// </summary>
     public bool IsLogin { get; set; }
-
-    public string Error { get; set; }
-
-    public string ErrorDescription { get; set; }
-
-    public bool IsError => !string.IsNullOrWhiteSpace(this.Error);
 }
