@@ -44,7 +44,6 @@ public abstract class SamlBaseIterativeSloService : ISamlIterativeSloService
         var message = await this.logoutMessageStore.Get(logoutId);
         var data = new SamlIterativeSloData
         {
-            LogoutId = logoutId,
             RequestingServiceProviderId = requestingServiceProviderId,
             SubjectId = message?.SubjectId,
             ServiceProviderIds = (message?.ServiceProviderIds ?? Enumerable.Empty<string>())

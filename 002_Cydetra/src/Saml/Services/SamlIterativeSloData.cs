@@ -8,8 +8,6 @@ namespace Cydetra.Saml.Services;
 /// </summary>
 public class SamlIterativeSloData
 {
-    public string LogoutId { get; set; }
-
     /// <summary>
     /// The service provider whose LogoutRequest started the logout.
     /// </summary>
