@@ -56,7 +56,6 @@ public class SamlSingleSignOnResponseGenerator : BaseResponseGenerator, ISamlSin
         var audience = request.ServiceProvider?.EntityId ?? request.Client?.ClientId;
 
         var nameIdValue = request.Subject.FindFirst(this.options.NameIdClaimType)?.Value
-            ?? request.Subject.FindFirst(ClaimTypes.NameIdentifier)?.Value
             ?? throw new SamlMessageGeneratorException($"The user has no '{this.options.NameIdClaimType}' claim for the NameID");
         var nameIdFormat = samlRequest?.NameIdPolicy?.Format ?? request.ServiceProvider?.NameIdentifierFormat ?? this.options.DefaultNameIdFormat;
 
