@@ -63,6 +63,9 @@ public static class SamlIdpServiceCollectionExtensions
         return services;
     }
 
+    /// <summary>
+    /// Serves the service providers from the given store.
+    /// </summary>
     public static IServiceCollection AddServiceProviderStore<T>(this IServiceCollection services)
         where T : class, IServiceProviderStore
     {
