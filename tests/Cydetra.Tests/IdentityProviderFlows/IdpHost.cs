@@ -1,7 +1,6 @@
 using System.IO.Compression;
 using System.Net;
 using System.Security.Claims;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -10,6 +9,7 @@ using Cydetra.DuendeIdentityServer.AuditEventSink;
 using Cydetra.Saml;
 using Cydetra.Saml.Configuration;
 using Cydetra.Saml.Models;
+using Cydetra.Tests.Saml;
 using CYDETRA.Audit;
 using Duende.IdentityServer.Models;
 using Duende.IdentityServer.Services;
@@ -36,7 +36,7 @@ internal sealed class IdpHost : IDisposable
     public const string IdpId = "https://idp.test", SpId = "https://sp.test/saml", Acs = "https://sp.test/acs", Slo = "https://sp.test/slo",
         Sp2Id = "https://sp2.test", Sp2Slo = "https://sp2.test/slo";
 
-    public static readonly X509Certificate2 SpCert = MakeCert("sp");
+    public static readonly X509Certificate2 SpCert = TestCertificate.Create("sp");
 
     private readonly IHost host;
     private readonly CookieContainer cookies = new();
@@ -174,12 +174,5 @@ internal sealed class IdpHost : IDisposable
 
             return response;
         }
-    }
-
-    private static X509Certificate2 MakeCert(string name)
-    {
-        using var rsa = RSA.Create(2048);
-        var request = new CertificateRequest("CN=" + name, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30));
     }
 }
