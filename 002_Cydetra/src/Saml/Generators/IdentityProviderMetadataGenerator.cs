@@ -11,8 +11,6 @@ namespace Cydetra.Saml.Generators;
 /// </summary>
 public class IdentityProviderMetadataGenerator : BaseMetadataGenerator, IIdentityProviderMetadataGenerator
 {
-    private const string Protocol = "urn:oasis:names:tc:SAML:2.0:protocol";
-
     private readonly ISamlSigningCertificateStore signingCertificateStore;
     private readonly ISamlPathConfiguration pathConfiguration;
     private readonly SamlIdpOptions options;
@@ -33,7 +31,7 @@ public class IdentityProviderMetadataGenerator : BaseMetadataGenerator, IIdentit
         {
             WantAuthenticationRequestsSigned = this.options.WantAuthenticationRequestsSigned
         };
-        descriptor.ProtocolsSupported.Add(new Uri(Protocol));
+        descriptor.ProtocolsSupported.Add(new Uri(SamlConstants.NameSpaces.Protocol.NamespaceName));
 
         await AddSigningKeys(descriptor, signingCertificate, this.signingCertificateStore);
 

@@ -15,11 +15,6 @@ namespace Cydetra.Saml.Generators;
 /// </summary>
 public class ServiceProviderMetadataGenerator : BaseMetadataGenerator, IServiceProviderMetadataGenerator
 {
-    private const string Protocol = "urn:oasis:names:tc:SAML:2.0:protocol";
-    private const string HttpRedirectBinding = "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect";
-    private const string HttpPostBinding = "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST";
-    private const string SoapBinding = "urn:oasis:names:tc:SAML:2.0:bindings:SOAP";
-
     private readonly IHttpContextAccessor httpContextAccessor;
     private readonly ISamlSigningCertificateStore signingCertificateStore;
     private readonly SamlSpOptions options;
@@ -43,7 +38,7 @@ public class ServiceProviderMetadataGenerator : BaseMetadataGenerator, IServiceP
             AuthenticationRequestsSigned = this.options.AuthenticationRequestsSigned,
             WantAssertionsSigned = this.options.WantAssertionsSigned
         };
-        descriptor.ProtocolsSupported.Add(new Uri(Protocol));
+        descriptor.ProtocolsSupported.Add(new Uri(SamlConstants.NameSpaces.Protocol.NamespaceName));
 
         await AddSigningKeys(descriptor, signingCertificate, this.signingCertificateStore);
 
@@ -54,17 +49,17 @@ public class ServiceProviderMetadataGenerator : BaseMetadataGenerator, IServiceP
 
         if (this.options.ArsPath.HasValue)
         {
-            descriptor.ArtifactResolutionServices.Add(0, new IndexedEndpoint(0, new Uri(SoapBinding), new Uri(this.options.GetSamlArsEndpoint(httpContext))) { IsDefault = true });
+            descriptor.ArtifactResolutionServices.Add(0, new IndexedEndpoint(0, new Uri(SamlConstants.BindingUris.Soap), new Uri(this.options.GetSamlArsEndpoint(httpContext))) { IsDefault = true });
         }
 
         if (this.options.SloPath.HasValue)
         {
             var sloEndpoint = new Uri(this.options.GetSamlSloEndpoint(httpContext));
-            descriptor.SingleLogoutServices.Add(new ProtocolEndpoint(new Uri(HttpRedirectBinding), sloEndpoint));
-            descriptor.SingleLogoutServices.Add(new ProtocolEndpoint(new Uri(HttpPostBinding), sloEndpoint));
+            descriptor.SingleLogoutServices.Add(new ProtocolEndpoint(new Uri(SamlConstants.BindingUris.HttpRedirect), sloEndpoint));
+            descriptor.SingleLogoutServices.Add(new ProtocolEndpoint(new Uri(SamlConstants.BindingUris.HttpPost), sloEndpoint));
         }
 
-        var acsBinding = string.IsNullOrWhiteSpace(this.options.ProtocolBinding) ? HttpPostBinding : this.options.ProtocolBinding;
+        var acsBinding = string.IsNullOrWhiteSpace(this.options.ProtocolBinding) ? SamlConstants.BindingUris.HttpPost : this.options.ProtocolBinding;
         descriptor.AssertionConsumerServices.Add(0, new IndexedEndpoint(0, new Uri(acsBinding), new Uri(this.options.GetSamlSpAcsEndpoint(httpContext))) { IsDefault = true });
 
         entityDescriptor.RoleDescriptors.Add(descriptor);
