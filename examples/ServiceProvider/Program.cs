@@ -1,32 +1,25 @@
-using System.Security.Cryptography.X509Certificates;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 using Microsoft.AspNetCore.Authentication;
 
 // A service provider: a cookie for the local session, SAML 2.0 sign-in and logout against the
-// identity provider in appsettings.json, and schemes loaded at run time from schemes.json (a
-// stored SAML scheme among them).
+// identity provider whose metadata address is in appsettings.json, and schemes loaded at run time
+// from schemes.json (a stored SAML scheme among them).
 var builder = WebApplication.CreateBuilder(args);
 var config = builder.Configuration;
-var idp = config.GetSection("IdentityProvider");
 
 builder.Services.AddAuthentication(options =>
     {
         options.DefaultScheme = "cookie";
         options.DefaultChallengeScheme = "saml";
     })
-    .AddCookie("cookie")
+    .AddCookie("cookie", options => options.Cookie.Name = "sp")
     .AddSaml2p("saml", options =>
     {
         options.Licensee = config["Licensee"];
         options.LicenseKey = config["LicenseKey"];
         options.ServiceProviderOptions = new SpOptions { EntityId = config["ServiceProvider:EntityId"] };
-        options.IdentityProviderOptions = new IdpOptions
-        {
-            EntityId = idp["EntityId"],
-            SingleSignOnEndpoint = new SamlEndpoint(idp["SingleSignOnEndpoint"], SamlBindingTypes.HttpRedirect),
-            SingleLogoutEndpoint = new SamlEndpoint(idp["SingleLogoutEndpoint"], SamlBindingTypes.HttpRedirect),
-            SigningCertificates = { X509CertificateLoader.LoadCertificate(Convert.FromBase64String(idp["SigningCertificate"])) }
-        };
+        options.IdentityProviderMetadataAddress = config["IdentityProvider:MetadataAddress"];
+        options.IdentityProviderMetadataRequireHttps = config.GetValue<bool>("IdentityProvider:MetadataRequireHttps");
         options.SignedOutCallbackPath = "/saml/slo";
     });
 
@@ -51,6 +44,13 @@ app.MapGet("/", (HttpContext context) => context.User.Identity?.IsAuthenticated 
     ? string.Join("\n", context.User.Claims.Select(claim => claim.Type + ": " + claim.Value))
     : "Not signed in: /login");
 app.MapGet("/login", () => Results.Challenge(new AuthenticationProperties { RedirectUri = "/" }, ["saml"]));
-app.MapGet("/logout", () => Results.SignOut(new AuthenticationProperties { RedirectUri = "/" }, ["cookie", "saml"]));
+
+// The local session ends without a redirect of its own, so the SAML scheme's LogoutRequest (a
+// redirect or a POST form, as the IdP's metadata says) is what reaches the browser.
+app.MapGet("/logout", async (HttpContext context) =>
+{
+    await context.SignOutAsync("cookie");
+    await context.SignOutAsync("saml", new AuthenticationProperties { RedirectUri = "/" });
+});
 
 app.Run();
