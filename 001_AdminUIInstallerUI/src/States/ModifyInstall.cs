@@ -84,6 +84,7 @@ namespace AdminUI.Installer.UI.States
         {
             var programFolderApplicationPath = registryManager.ReadAdminUIProgramLocation();
 
+            shellService.Settings.InstallLocation = programFolderApplicationPath;
             webConfigReader.ReadValuesIntoSettings(programFolderApplicationPath, shellService.Settings);
 
             // Modify mode is set before moving on so the next view model shows the modify variant.

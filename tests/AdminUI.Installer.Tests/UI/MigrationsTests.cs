@@ -3,6 +3,7 @@ extern alias ui;
 using System.Linq;
 using System.Threading.Tasks;
 using ui::AdminUI.Installer.UI.Migrations;
+using ui::AdminUI.Installer.UI.Services;
 using ui::AdminUI.Installer.UI.States;
 using Xunit;
 
@@ -50,6 +51,23 @@ namespace AdminUI.Installer.Tests.UI
             harness.Wizard.ViewModel.Next.Execute(null);
             var complete = Assert.IsAssignableFrom<IComplete>(harness.Wizard.CurrentState);
             Assert.False(complete.MigrationsSuccessful);
+        }
+
+        [Fact]
+        public async Task Migrations_FromTheModifyScreen_RunInTheInstalledProgramsFolder()
+        {
+            var harness = new InstallerHarness();
+            harness.Registry.Values[RegistryManager.ProgramLocation] = @"D:\Tools\AdminUI";
+            harness.ExistingInstall.Add(@"D:\Tools\AdminUI\Web.config", "<configuration />");
+            harness.ExistingInstall.Add(@"D:\Tools\AdminUI\appsettings.json", "{\"IdentityConnectionString\":\"id-cs\",\"IdentityServerConnectionString\":\"is-cs\",\"AuditRecordsConnectionString\":\"audit-cs\",\"DbProvider\":\"SqlServer\"}");
+            harness.Runner.Output = args => args.Contains("-schema") ? Schema(false, true, "Identity") : "Migrated";
+
+            harness.GoTo<IModifyInstall>();
+            harness.Wizard.ViewModel.RunMigrations.Execute(null);
+            harness.Wizard.ViewModel.RunMigrations.Execute(null);
+            await Assert.IsAssignableFrom<IMigrations>(harness.Wizard.CurrentState).StartMigrations();
+
+            Assert.Equal(new[] { @"D:\Tools\AdminUI\Migrations" }, harness.Runner.Directories);
         }
 
         [Theory]
