@@ -1,10 +1,14 @@
 extern alias ui;
 
 using System;
+using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using ui::AdminUI.Installer.UI.Services;
 using ui::AdminUI.Installer.UI.States;
+using ui::AdminUI.Installer.UI.Views.Uninstall;
 using Xunit;
+using IModifyComplete = ui::AdminUI.Installer.UI.Tests.States.IModifyComplete;
 
 namespace AdminUI.Installer.Tests.UI
 {
@@ -83,6 +87,45 @@ namespace AdminUI.Installer.Tests.UI
             Assert.Equal(("PostgreSql", "id-cs", "is-cs"), (settings.DbProvider, settings.IdentityConnectionString, settings.IdentityServerConnectionString));
             Assert.Equal(("http", "admin.local", 8080), (settings.AdminUiSettings.UIScheme, settings.AdminUiSettings.UIHostname, settings.AdminUiSettings.UIPort));
             Assert.Equal(("auth.local", "old_ui"), (settings.AuthoritySettings.Hostname, settings.AdminUiSettings.UIAdminUIClientId));
+        }
+
+        [Fact]
+        public async Task Modify_RemovesTheMarkedPackagesThroughBurn()
+        {
+            foreach (var (marked, action) in new[] { (new[] { "AdminUI_Installer", Installing.SamplePackageId }, LaunchAction.Uninstall), (new[] { Installing.SamplePackageId }, LaunchAction.Modify) })
+            {
+                (ShellService Shell, BurnEngineDouble Engine) burn = default;
+                var harness = new InstallerHarness(bundle => (burn = BurnEngineDouble.Create(bundle)).Shell);
+                var engine = burn.Engine;
+                harness.Bundle.Packages = new[]
+                {
+                    InstallerHarness.Package("AdminUI_Installer", "AdminUI", PackageState.Present),
+                    InstallerHarness.Package(Installing.SamplePackageId, "IdentityServer Sample", PackageState.Present),
+                }.ToList();
+                harness.Bundle.Packages.ForEach(package => engine.DetectedPackages[package.Id] = package.CurrentState);
+                harness.Registry.Values[RegistryManager.UISiteName] = "AdminUI Site";
+                // Burn takes a null variable as unset, but Mono's string marshalling throws on null.
+                var settings = harness.Settings;
+                settings.IdentityConnectionString = settings.IdentityServerConnectionString = string.Empty;
+                settings.AdminUiSettings.PreviousUIWebsiteName = settings.AdminUiSettings.UiAppSettingsJson = settings.AdminUiSettings.UiAppSettingsJsonLocation = string.Empty;
+
+                var modify = harness.GoTo<IModifyInstall>();
+                harness.Wizard.CurrentStateViewModel.Loaded();
+                foreach (var package in modify.Packages)
+                {
+                    package.Uninstall = marked.Contains(package.Id);
+                }
+
+                harness.Wizard.ViewModel.Modify.Execute(null);
+                var uninstall = Assert.IsAssignableFrom<IUninstall>(harness.Wizard.CurrentState);
+                await uninstall.ModifyInstall();
+
+                Assert.Equal(action, Assert.Single(engine.Plans));
+                Assert.Equal(marked.Length == 2 ? RequestState.Absent : RequestState.None, engine.PlannedPackages["AdminUI_Installer"]);
+                Assert.Equal(RequestState.Absent, engine.PlannedPackages[Installing.SamplePackageId]);
+                Assert.Equal(100, Assert.IsType<UninstallViewModel>(uninstall.ViewModel).Progress);
+                Assert.IsAssignableFrom<IModifyComplete>(harness.Wizard.CurrentState);
+            }
         }
     }
 }
