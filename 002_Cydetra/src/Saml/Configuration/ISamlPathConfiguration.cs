@@ -1,11 +1,10 @@
 namespace Cydetra.Saml.Configuration;
 
 /// <summary>
-/// The host's base path and URL for the current request, and the issuer (entity id) of the identity provider.
+/// The host's base URL for the current request, and the issuer (entity id) of the identity provider.
 /// </summary>
 public interface ISamlPathConfiguration
 {
-    string RootPath { get; }
     string RootUrl { get; }
     string IssuerUri { get; }
 }

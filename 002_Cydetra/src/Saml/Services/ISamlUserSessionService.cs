@@ -13,6 +13,4 @@ public interface ISamlUserSessionService
     Task<ClaimsPrincipal> GetUser();
 
     Task AddServiceProvider(string serviceProviderId);
-
-    Task<IEnumerable<string>> GetServiceProviders();
 }

@@ -5,6 +5,5 @@ namespace Cydetra.Saml.Validation;
 /// </summary>
 public interface ISamlMessageValidationContextFactory
 {
-    Task<ISamlMessageValidationContext> CreateRequestValidationContext(UnvalidatedSamlMessage validationData);
     Task<ISamlMessageValidationContext> CreateResponseValidationContext(UnvalidatedSamlMessage validationData);
 }
