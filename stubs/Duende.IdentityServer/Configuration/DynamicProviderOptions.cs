@@ -4,16 +4,11 @@ using Microsoft.AspNetCore.Authentication;
 namespace Duende.IdentityServer.Configuration;
 
 /// <summary>
-/// The provider types that stored identity providers can have, and the path prefix of their callbacks.
+/// The provider types that stored identity providers can have.
 /// </summary>
 public class DynamicProviderOptions
 {
     private readonly Dictionary<string, DynamicProviderType> providerTypes = new();
-
-    /// <summary>
-    /// The path under which each dynamic scheme gets its own callback path ("{PathPrefix}/{scheme}").
-    /// </summary>
-    public string PathPrefix { get; set; } = "/federation";
 
     /// <summary>
     /// Serves stored providers of the given type with the handler and options type given.
