@@ -1,0 +1,14 @@
+namespace AdminUI.Installer.UI.States
+{
+    /// <summary>
+    /// The logging step.
+    /// </summary>
+    public interface ILogging : IState
+    {
+        string LogLocation { get; set; }
+
+        bool LogsEnabled { get; set; }
+
+        bool Valid();
+    }
+}

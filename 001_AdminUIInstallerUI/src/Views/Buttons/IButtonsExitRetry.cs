@@ -1,0 +1,9 @@
+namespace AdminUI.Installer.UI.Views.Buttons
+{
+    // Markers: the button bar template a step's view model gets (ButtonBarTemplateSelector).
+
+    /// <summary>Exit and Retry (Back) buttons.</summary>
+    public interface IButtonsExitRetry
+    {
+    }
+}

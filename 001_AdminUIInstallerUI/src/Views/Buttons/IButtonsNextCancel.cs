@@ -1,0 +1,9 @@
+namespace AdminUI.Installer.UI.Views.Buttons
+{
+    // Markers: the button bar template a step's view model gets (ButtonBarTemplateSelector).
+
+    /// <summary>Next and Cancel buttons.</summary>
+    public interface IButtonsNextCancel
+    {
+    }
+}
