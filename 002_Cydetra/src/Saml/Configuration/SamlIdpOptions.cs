@@ -53,8 +53,19 @@ public class SamlIdpOptions : SamlOptions
     /// </summary>
     public string NameIdClaimType { get; set; } = "sub";
 
+    /// <summary>
+    /// The algorithm URI the identity provider signs its messages and assertions with.
+    /// </summary>
     public string SignatureAlgorithm { get; set; } = System.Security.Cryptography.Xml.SignedXml.XmlDsigRSASHA256Url;
+
+    /// <summary>
+    /// The algorithm URI of the digests in its XML signatures.
+    /// </summary>
     public string DigestAlgorithm { get; set; } = System.Security.Cryptography.Xml.SignedXml.XmlDsigSHA256Url;
+
+    /// <summary>
+    /// The algorithm URI that canonicalizes the XML it signs.
+    /// </summary>
     public string CanonicalizationMethod { get; set; } = System.Security.Cryptography.Xml.SignedXml.XmlDsigExcC14NTransformUrl;
 
     /// <summary>
