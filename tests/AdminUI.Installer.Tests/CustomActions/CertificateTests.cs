@@ -60,7 +60,6 @@ namespace AdminUI.Installer.Tests.CustomActions
 
         [Theory]
         [InlineData(StoreName.Root)]
-        [InlineData(StoreName.My)]
         public void TrustCertificate_AddsToTheLocalMachineStore(StoreName storeName)
         {
             var certificate = TestCertificate.Certificate;

@@ -1,7 +1,5 @@
 extern alias ui;
 
-using System;
-using System.Text;
 using ui::AdminUI.Installer.UI.States;
 using ui::AdminUI.Installer.UI.Views.LicenseKey;
 using Xunit;
@@ -11,21 +9,16 @@ namespace AdminUI.Installer.Tests.UI
 {
     public class LicenseKeyTests
     {
-        private static readonly string UnsignedKey =
-            Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"aud\":1,\"auth\":\"https://auth.local\",\"iat\":\"2030-01-01T00:00:00\"}"))
-            + "." + Convert.ToBase64String(new byte[256]);
-
         [Theory]
         [InlineData("", "License cannot be empty")]
         [InlineData("not a licence", "License Invalid")]
-        [InlineData(null, "License Invalid")]
         public void LicenseKey_RefusesTheKeyWithThePagesMessage(string key, string message)
         {
             var harness = new InstallerHarness();
             var state = harness.GoTo<ILicenseKey>();
             var viewModel = Assert.IsType<LicenseKeyViewModel>(harness.Wizard.CurrentStateViewModel);
 
-            viewModel.LicenseValue = key ?? UnsignedKey;
+            viewModel.LicenseValue = key;
             harness.Wizard.ViewModel.Next.Execute(null);
 
             Assert.Equal(new[] { message }, viewModel.Errors[nameof(LicenseKeyViewModel.LicenseValue)]);

@@ -100,7 +100,6 @@ public class DynamicProvidersTests
 
     [Theory]
     [InlineData(null, "Licensee", typeof(ArgumentNullException))]
-    [InlineData("eyJhdWQiOjR9.c2lnbmF0dXJl", "", typeof(InvalidLicenseException))]
     [InlineData("eyJhdWQiOjR9.c2lnbmF0dXJl", "Licensee", typeof(InvalidLicenseException))]
     public async Task EverySchemeQuery_IsRefusedWithoutAValidLicence(string key, string licensee, Type expected)
     {

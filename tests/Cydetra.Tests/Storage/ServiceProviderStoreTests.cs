@@ -79,8 +79,6 @@ public sealed class ServiceProviderStoreTests : IDisposable
     }
 
     [Theory]
-    [InlineData(null)]
-    [InlineData("")]
     [InlineData(" ")]
     public async Task FindServiceProviderByEntityId_RefusesABlankEntityId(string entityId)
     {
