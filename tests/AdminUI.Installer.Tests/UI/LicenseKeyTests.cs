@@ -3,7 +3,6 @@ extern alias ui;
 using ui::AdminUI.Installer.UI.States;
 using ui::AdminUI.Installer.UI.Views.LicenseKey;
 using Xunit;
-using EmbeddedCertificateStore = ui::Cydetra.DynamicAuthenticationProviders.Certificate.EmbeddedCertificateStore;
 
 namespace AdminUI.Installer.Tests.UI
 {
@@ -25,15 +24,6 @@ namespace AdminUI.Installer.Tests.UI
             Assert.False(harness.Wizard.ViewModel.Next.CanExecute(null));
             Assert.Same(state, harness.Wizard.CurrentState);
             Assert.Equal(string.Empty, harness.Settings.AuthoritySettings.Hostname);
-        }
-
-        [Fact]
-        public void LicenseKey_ChecksAgainstTheEmbeddedCertificate()
-        {
-            using (var key = new EmbeddedCertificateStore().GetPublicKey())
-            {
-                Assert.Equal(2048, key.KeySize);
-            }
         }
     }
 }

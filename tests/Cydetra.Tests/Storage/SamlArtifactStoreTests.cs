@@ -2,7 +2,6 @@ using Cydetra.AspNetCore.Authentication.Saml2p;
 using Cydetra.Saml.EntityFramework.DbContexts;
 using Cydetra.Saml.EntityFramework.Extensions;
 using Cydetra.Saml.EntityFramework.Stores;
-using Cydetra.Saml.Extensions;
 using Cydetra.Saml.Models;
 using Cydetra.Saml.Stores;
 using Microsoft.Data.Sqlite;
@@ -71,7 +70,7 @@ public sealed class SamlArtifactStoreTests : IDisposable
         await this.store.Store("AAQAAMh48", Data("second"));
 
         var row = Assert.Single(await this.context.SamlArtifacts.AsNoTracking().ToListAsync());
-        Assert.Equal("AAQAAMh48".CreateSha256Hash(), row.Key);
+        Assert.Equal("7/jhNx693l/Q6mIo5cNmi8jDD4W7UxgbvQsc9I/Ckrg=", row.Key);
         Assert.Equal("first", row.Message);
     }
 
