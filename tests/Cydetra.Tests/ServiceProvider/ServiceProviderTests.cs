@@ -111,6 +111,38 @@ public class ServiceProviderTests
     }
 
     [Fact]
+    public async Task Acs_UnsolicitedResponse_SignsInOnTheCompletionPathOnlyWithIdpInitiatedSso()
+    {
+        string keptRelayState = null;
+        using var sp = new SpHost(configure: o =>
+        {
+            o.AllowIdpInitiatedSso = true;
+            o.IdPInitiatedSsoCompletionPath = "/welcome";
+            o.AllowedIdpInitiatedRelayStates.Add("allowed");
+            o.Events.OnTicketReceived = context =>
+            {
+                keptRelayState = context.Properties.Items.TryGetValue("RelayState", out var value) ? value : null;
+                return Task.CompletedTask;
+            };
+        });
+
+        foreach (var (relayState, kept) in new[] { ("allowed", "allowed"), ("other", null) })
+        {
+            var response = await sp.SendAsync("/saml/acs", SpHost.Form(await SpHost.Response(null), relayState));
+
+            Assert.Equal("/welcome", response.Headers.Location?.OriginalString);
+            Assert.Equal(kept, keptRelayState);
+        }
+        Assert.Contains(ClaimTypes.NameIdentifier + "=alice", await (await sp.SendAsync("/me")).Content.ReadAsStringAsync());
+
+        using var refusing = new SpHost();
+        var unsolicited = SpHost.Form(await SpHost.Response(null), "allowed");
+        var refusal = await Assert.ThrowsAnyAsync<Exception>(() => refusing.SendAsync("/saml/acs", unsolicited));
+        Assert.Contains("IdP-initiated SSO is not enabled", refusal.InnerException?.Message ?? refusal.Message);
+        Assert.Equal("", await (await refusing.SendAsync("/me")).Content.ReadAsStringAsync());
+    }
+
+    [Fact]
     public async Task Metadata_IsTheSignedEntityDescriptorWithEndpointsAndKeys()
     {
         using var sp = new SpHost();

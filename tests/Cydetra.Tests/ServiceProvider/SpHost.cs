@@ -135,17 +135,18 @@ internal sealed class SpHost : IDisposable
         return XElement.Load(inflate);
     }
 
-    /// <summary>The IdP's signed Response with an assertion about "alice" (signed, and encrypted for the SP when asked).</summary>
+    /// <summary>The IdP's signed Response with an assertion about "alice" (signed, and encrypted for the SP when asked); unsolicited when inResponseTo is null.</summary>
     public static async Task<XmlElement> Response(string inResponseTo, string destination = Acs, string issuer = IdpId,
         X509Certificate2 signer = null, DateTime? issued = null, bool encrypt = false)
     {
         var now = issued ?? DateTime.UtcNow;
+        var requestId = inResponseTo == null ? null : new Saml2Id(inResponseTo);
         var assertion = new Saml2Assertion(new Saml2NameIdentifier(issuer))
         {
             Subject = new Saml2Subject(new Saml2NameIdentifier("alice"))
             {
                 SubjectConfirmations = { new Saml2SubjectConfirmation(Saml2Constants.ConfirmationMethods.Bearer,
-                    new Saml2SubjectConfirmationData { InResponseTo = new Saml2Id(inResponseTo), NotOnOrAfter = now.AddMinutes(5), Recipient = new Uri(destination) }) }
+                    new Saml2SubjectConfirmationData { InResponseTo = requestId, NotOnOrAfter = now.AddMinutes(5), Recipient = new Uri(destination) }) }
             },
             Conditions = new Saml2Conditions { NotBefore = now.AddMinutes(-1), NotOnOrAfter = now.AddMinutes(5), AudienceRestrictions = { new Saml2AudienceRestriction(SpId) } },
             Statements =
@@ -156,7 +157,7 @@ internal sealed class SpHost : IDisposable
         };
         var xml = new SamlResponse
         {
-            Type = "Response", Issuer = new EntityId(issuer), Destination = new Uri(destination), InResponseTo = new Saml2Id(inResponseTo),
+            Type = "Response", Issuer = new EntityId(issuer), Destination = new Uri(destination), InResponseTo = requestId,
             IssueInstant = now.ToSamlDateTimeString(), Status = new SamlResponseStatus("urn:oasis:names:tc:SAML:2.0:status:Success"), Assertion = assertion
         }.ToXml();
 
