@@ -40,7 +40,10 @@ namespace AdminUI.Installer.UI.Services
         /// <returns>task.</returns>
         public Task Execute(Action<string, int> progressObserver)
         {
-            // Handlers are attached on each call and never detached.
+            // The observer is assigned before the handlers are attached, because the engine may
+            // report progress at once.
+            this.progressObserver = progressObserver;
+            // Handlers are attached on each call and detached when the apply completes.
             this.bootstrapper.Progress += this.BootstrapperOnProgress;
             this.bootstrapper.ExecuteFilesInUse += this.BootstrapperOnExecuteFilesInUse;
             this.bootstrapper.ApplyComplete += this.BootstrapperOnApplyComplete;
@@ -50,14 +53,11 @@ namespace AdminUI.Installer.UI.Services
             // task source replaces it.
             if (this.applyTcs != null)
             {
-                this.applyTcs.SetCanceled();
+                this.applyTcs.TrySetCanceled();
                 this.applyTcs = null;
             }
 
             this.applyTcs = new TaskCompletionSource<int>();
-            // The observer is assigned before Apply starts, because the engine may report progress
-            // at once.
-            this.progressObserver = progressObserver;
             this.bootstrapper.Engine.Apply(IntPtr.Zero);
 
             // wait for the result to be returned.
@@ -83,14 +83,21 @@ namespace AdminUI.Installer.UI.Services
         /// The engine's status code becomes the task result; a failed apply completes the task
         /// normally rather than faulting it.
         /// </summary>
-        private void BootstrapperOnApplyComplete(object sender, ApplyCompleteEventArgs e) => this.applyTcs?.SetResult(e.Status);
+        private void BootstrapperOnApplyComplete(object sender, ApplyCompleteEventArgs e)
+        {
+            this.bootstrapper.Progress -= this.BootstrapperOnProgress;
+            this.bootstrapper.ExecuteFilesInUse -= this.BootstrapperOnExecuteFilesInUse;
+            this.bootstrapper.ApplyComplete -= this.BootstrapperOnApplyComplete;
+            this.bootstrapper.ExecutePackageBegin -= this.BootstrapperOnExecutePackageBegin;
+            this.bootstrapper.ExecutePackageComplete -= this.BootstrapperOnExecutePackageComplete;
+            this.applyTcs?.SetResult(e.Status);
+        }
 
         private void BootstrapperOnExecuteFilesInUse(object sender, ExecuteFilesInUseEventArgs e)
         {
             this.bootstrapper.Engine.Log(LogLevel.Verbose, $"[{nameof(BootstrapperApplication.ExecuteFilesInUse)}] Calling {nameof(BootstrapperApplication.ExecuteFilesInUse)}");
-            // The header text has no line break, so the first " - file" entry continues the same
-            // line.
-            var sb = new StringBuilder("The following files are currently in use. Please close the applications that are using them.");
+            // The header ends its own line, so each " - file" entry starts a line of its own.
+            var sb = new StringBuilder("The following files are currently in use. Please close the applications that are using them.").AppendLine();
             foreach (var file in e.Files)
             {
                 sb.AppendLine($" - {file}");

@@ -23,14 +23,13 @@ namespace AdminUI.Installer.UI.Services
 
         public Task Execute()
         {
-            // Handlers are added on every call and never removed, so repeated Execute calls on one
-            // instance add duplicate subscriptions.
+            // Handlers are added on every call and removed when the detect completes.
             ObserveEngine();
             // A detect still pending from an earlier call is cancelled so its awaiter does not
             // hang once the new pass replaces the source.
             if (detectTcs != null)
             {
-                detectTcs.SetCanceled();
+                detectTcs.TrySetCanceled();
                 detectTcs = null;
             }
 
@@ -73,6 +72,9 @@ namespace AdminUI.Installer.UI.Services
 
         private void BootstrapperOnDetectComplete(object sender, DetectCompleteEventArgs e)
         {
+            bootstrapper.DetectComplete -= BootstrapperOnDetectComplete;
+            bootstrapper.DetectRelatedBundle -= BootstrapperOnDetectRelatedBundle;
+            bootstrapper.DetectPackageComplete -= BootstrapperOnDetectPackageComplete;
             // The null check covers a DetectComplete that arrives after the source was cleared.
             detectTcs?.SetResult(e.Status);
             bootstrapper.Engine.Log(LogLevel.Debug, "Detect Complete");

@@ -32,12 +32,12 @@ namespace AdminUI.Installer.UI.Services
             // A plan still pending from an earlier call is cancelled before being replaced.
             if (planTcs != null)
             {
-                planTcs.SetCanceled();
+                planTcs.TrySetCanceled();
                 planTcs = null;
             }
 
             planTcs = new TaskCompletionSource<int>();
-            // Handlers are added on every call and never removed.
+            // Handlers are added on every call and removed when the plan completes.
             ObserveEngine();
             // Variables are set before Plan so the engine plans with the current choices.
             ApplySettingsToEngine();
@@ -120,6 +120,8 @@ namespace AdminUI.Installer.UI.Services
         private void BootstrapperOnPlanComplete(object sender, PlanCompleteEventArgs e)
         {
             bootstrapper.Engine.Log(LogLevel.Verbose, $"Plan Complete - Status={e.Status}");
+            bootstrapper.PlanPackageBegin -= BootstrapperOnPlanPackageBegin;
+            bootstrapper.PlanComplete -= BootstrapperOnPlanComplete;
             planTcs.SetResult(e.Status);
         }
 

@@ -61,7 +61,7 @@ namespace AdminUI.Installer.UI.Services
 
         public virtual async Task Plan(LaunchAction action)
         {
-            // Each call builds a new command, so its subscriptions add to those of earlier calls.
+            // Each call builds a new command, whose subscriptions end when its plan completes.
             var cmd = new PlanCommand(bootstrapper, Settings, bundle);
             await cmd.Execute(action);
         }

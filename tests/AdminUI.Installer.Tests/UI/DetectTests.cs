@@ -3,6 +3,8 @@ extern alias ui;
 using System;
 using System.Threading.Tasks;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using ui::AdminUI.Installer.UI.Models;
+using ui::AdminUI.Installer.UI.Services;
 using ui::AdminUI.Installer.UI.States;
 using Xunit;
 
@@ -51,6 +53,21 @@ namespace AdminUI.Installer.Tests.UI
 
             Assert.IsAssignableFrom<IDetect>(harness.Wizard.CurrentState);
             Assert.Equal(new[] { true }, harness.Shell.Quits);
+        }
+
+        [Fact]
+        public async Task Detect_RunsAgainOnTheSameCommandAndThroughTheShell()
+        {
+            var bundle = new Bundle();
+            var (shell, engine) = BurnEngineDouble.Create(bundle);
+            engine.Variables["WixBundleVersion"] = Engine.VersionToLong(new Version(7, 0, 0, 0));
+            var command = new DetectCommand((BootstrapperApplication)engine.Application, bundle);
+
+            await command.Execute();
+            await command.Execute();
+            var again = shell.Detect();
+
+            Assert.Same(again, await Task.WhenAny(again, Task.Delay(5000)));
         }
     }
 }

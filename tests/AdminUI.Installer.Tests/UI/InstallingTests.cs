@@ -1,10 +1,12 @@
 extern alias ui;
 
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Newtonsoft.Json.Linq;
 using ui::AdminUI.Installer.UI.Models;
+using ui::AdminUI.Installer.UI.Services;
 using ui::AdminUI.Installer.UI.States;
 using Xunit;
 
@@ -64,6 +66,33 @@ namespace AdminUI.Installer.Tests.UI
             Assert.Equal("key", (string)appSettings["LicenseKey"]);
             Assert.Equal("https://auth.local:5003", (string)appSettings["AuthorityUrl"]);
             Assert.IsAssignableFrom<ISuccess>(harness.Wizard.CurrentState);
+        }
+
+        [Fact]
+        public async Task PlanAndApply_RunAgainOnTheSameCommandAndThroughTheShell()
+        {
+            var bundle = new Bundle { Packages = new[] { InstallerHarness.Package("AdminUI_Installer", "AdminUI", PackageState.Absent) }.ToList() };
+            var (shell, engine) = BurnEngineDouble.Create(bundle);
+            engine.DetectedPackages["AdminUI_Installer"] = PackageState.Absent;
+            // Burn takes a null variable as unset, but Mono's string marshalling throws on null.
+            var settings = shell.Settings;
+            settings.IdentityConnectionString = settings.IdentityServerConnectionString = string.Empty;
+            settings.AdminUiSettings.PreviousUIWebsiteName = settings.AdminUiSettings.UiAppSettingsJson = settings.AdminUiSettings.UiAppSettingsJsonLocation = string.Empty;
+            var bootstrapper = (BootstrapperApplication)engine.Application;
+            var plan = new PlanCommand(bootstrapper, settings, bundle);
+            var apply = new ApplyCommand(bootstrapper, bundle);
+            var progress = new List<int>();
+
+            await plan.Execute(LaunchAction.Install);
+            await plan.Execute(LaunchAction.Install);
+            await apply.Execute((package, percent) => progress.Add(percent));
+            await apply.Execute((package, percent) => progress.Add(percent));
+            var planAgain = shell.Plan(LaunchAction.Install);
+            Assert.Same(planAgain, await Task.WhenAny(planAgain, Task.Delay(5000)));
+            var applyAgain = shell.Apply();
+            Assert.Same(applyAgain, await Task.WhenAny(applyAgain, Task.Delay(5000)));
+
+            Assert.Equal(new[] { 100, 100 }, progress);
         }
     }
 }
