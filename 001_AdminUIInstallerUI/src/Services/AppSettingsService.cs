@@ -113,7 +113,7 @@ namespace AdminUI.Installer.UI.Services
             UiAppSettingsConfiguration existingAppSettings = JsonConvert.DeserializeObject<UiAppSettingsConfiguration>(existingJSON);
 
             // On upgrade only connection, provider, licence, URL and audit values come from the
-            // wizard. Logging is not set here, so any existing Logging section is dropped.
+            // wizard. Logging and AllowedHosts are carried over below.
             UiAppSettingsConfiguration newAppSettings = new UiAppSettingsConfiguration
             {
                 IdentityConnectionString = installationSettings.IdentityConnectionString,
@@ -131,6 +131,8 @@ namespace AdminUI.Installer.UI.Services
             };
 
             //Add back existing settings which we aren't injecting into the appsettings.json
+            newAppSettings.Logging = existingAppSettings.Logging;
+            newAppSettings.AllowedHosts = existingAppSettings.AllowedHosts;
             newAppSettings.ClientId = existingAppSettings.ClientId;
             // These values are carried over from the existing file so that an upgrade does not
             // reset them.

@@ -343,8 +343,8 @@ namespace AdminUI.Installer.UI.Services
             {
                 // A present variable without a value attribute still calls the setter, with "".
                 var apiSetting = environmentalVariable.Attribute("value")?.Value ?? string.Empty;
-                // Every applied value is logged, including secrets and connection strings.
-                shellService.Log($"Apply Setting {configName}={apiSetting}");
+                // Only the name is logged, since values include secrets and connection strings.
+                shellService.Log($"Apply Setting {configName}");
                 setter(apiSetting);
             }
         }

@@ -23,6 +23,7 @@ namespace AdminUI.Installer.Tests.UI
         public List<LaunchAction> Planned { get; } = new List<LaunchAction>();
         public int Applied { get; private set; }
         public List<bool> Quits { get; } = new List<bool>();
+        public List<string> Logs { get; } = new List<string>();
 
         public event EventHandler<ProgressEventArgs> ShellProgress;
         public event EventHandler BootstrapperErrorOccured { add { } remove { } }
@@ -42,9 +43,7 @@ namespace AdminUI.Installer.Tests.UI
             return Task.CompletedTask;
         }
 
-        public void Log(string message)
-        {
-        }
+        public void Log(string message) => this.Logs.Add(message);
 
         public bool Quit(bool confirmation = true)
         {

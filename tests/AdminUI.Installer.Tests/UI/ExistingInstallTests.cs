@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using Newtonsoft.Json.Linq;
 using ui::AdminUI.Installer.UI.Services;
 using ui::AdminUI.Installer.UI.States;
 using ui::AdminUI.Installer.UI.Views.Uninstall;
@@ -87,6 +88,23 @@ namespace AdminUI.Installer.Tests.UI
             Assert.Equal(("PostgreSql", "id-cs", "is-cs"), (settings.DbProvider, settings.IdentityConnectionString, settings.IdentityServerConnectionString));
             Assert.Equal(("http", "admin.local", 8080), (settings.AdminUiSettings.UIScheme, settings.AdminUiSettings.UIHostname, settings.AdminUiSettings.UIPort));
             Assert.Equal(("auth.local", "old_ui"), (settings.AuthoritySettings.Hostname, settings.AdminUiSettings.UIAdminUIClientId));
+        }
+
+        [Fact]
+        public void SameSiteUpgrade_KeepsTheExistingLoggingAndAllowedHostsAndLogsNoSecretValue()
+        {
+            var harness = ExistingInstall(new Version(6, 2));
+            harness.ExistingInstall.Add(Root + @"\Api\Web.config", WebConfig(("IdentityConnectionString", "Server=db;Password=db-secret"), ("ClientSecret", "webhook-secret")));
+            harness.ExistingInstall.Add(Root + @"\Ui\Web.config", WebConfig(("AdminUIClientSecret", "ui-secret")));
+            harness.ExistingInstall.Add(Root + @"\Ui\appsettings.json", "{\"Logging\":{\"LogLevel\":{\"Default\":\"Debug\"}},\"AllowedHosts\":\"admin.local\"}");
+
+            harness.GoTo<ISameSiteUpgrade>();
+            harness.Wizard.CurrentStateViewModel.Loaded();
+
+            var written = JObject.Parse(harness.Settings.AdminUiSettings.UiAppSettingsJson);
+            Assert.Equal(("Debug", "admin.local"), ((string)written["Logging"]["LogLevel"]["Default"], (string)written["AllowedHosts"]));
+            Assert.Equal("ui-secret", harness.Settings.AdminUiSettings.UIAdminUISecret);
+            Assert.DoesNotContain(harness.Shell.Logs, line => line.Contains("-secret"));
         }
 
         [Fact]
