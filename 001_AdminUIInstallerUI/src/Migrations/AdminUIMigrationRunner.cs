@@ -135,10 +135,10 @@ namespace AdminUI.Installer.UI.Migrations
                 }
             }
 
-            // If the check failed, or it skipped with history insert off, no task is queued. The
-            // empty list passes All, and this step reports success with empty output, because the
-            // check result is never added here.
+            // The check is appended after the migration, as in the IdentityServer step, so that a
+            // failed check fails the step and its message appears in the joined output.
             var Results = (await Task.WhenAll(IdentityMigrationTasks)).ToList();
+            Results.Add(schemaChecker);
 
             if (Results.All(x => x.Successful))
             {

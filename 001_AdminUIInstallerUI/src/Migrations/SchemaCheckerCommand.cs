@@ -94,10 +94,9 @@ namespace AdminUI.Installer.UI.Migrations
 
         public SchemaValidationDto ParseValidationResultLog(string log)
         {
-            // The output is rejected only when both markers are missing. If only one is present,
-            // the index arithmetic below can produce a negative length and throw
-            // ArgumentOutOfRangeException, which is not caught as MigrationFailedException.
-            if (!log.Contains("SchemaCheckerResultStart") && !log.Contains("SchemaCheckerResultEnd"))
+            // The output is rejected when either marker is missing, so the index arithmetic below
+            // always has both.
+            if (!log.Contains("SchemaCheckerResultStart") || !log.Contains("SchemaCheckerResultEnd"))
             {
                 throw new MigrationFailedException(log);
             }

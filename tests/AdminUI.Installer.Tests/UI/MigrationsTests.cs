@@ -85,15 +85,17 @@ namespace AdminUI.Installer.Tests.UI
             Assert.Equal(outcome, result.Outcome);
         }
 
-        [Fact]
-        public async Task SchemaChecker_FailsWithTheToolsOutputWhenTheMarkersAreMissing()
+        [Theory]
+        [InlineData("Unhandled exception: login failed")]
+        [InlineData("SchemaCheckerResultStart\nUnhandled exception: login failed")]
+        public async Task SchemaChecker_FailsWithTheToolsOutputWhenTheMarkersAreMissing(string output)
         {
-            var runner = new FakeProcessRunner { Output = args => "Unhandled exception: login failed" };
+            var runner = new FakeProcessRunner { Output = args => output };
 
             var result = await new SchemaCheckerCommand(Tool, "dir", runner, "Identity", "SqlServer", "cs").Execute();
 
             Assert.False(result.Successful);
-            Assert.Equal("Unhandled exception: login failed", result.Outcome);
+            Assert.Equal(output, result.Outcome);
         }
 
         [Theory]
@@ -112,6 +114,19 @@ namespace AdminUI.Installer.Tests.UI
             var migrate = harness.Runner.Runs.Where(run => run.Contains("-migrate")).ToList();
             Assert.Equal(expected == null ? 0 : 1, migrate.Count);
             Assert.All(migrate, run => Assert.EndsWith(expected, run));
+        }
+
+        [Fact]
+        public async Task IdentityMigration_FailsWhenItsSchemaCheckFails()
+        {
+            var harness = new InstallerHarness();
+            harness.Settings.IdentityConnectionString = "id-cs";
+            harness.Runner.Output = args => "Unhandled exception: login failed";
+
+            var result = await harness.Container.GetInstance<IAdminUIMigrationRunner>().RunIdentityMigration();
+
+            Assert.False(result.Successful);
+            Assert.Equal("Unhandled exception: login failed", result.Outcome);
         }
     }
 }
