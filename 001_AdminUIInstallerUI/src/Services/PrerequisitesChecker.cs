@@ -128,8 +128,8 @@ namespace AdminUI.Installer.UI.Services
 
         protected virtual string OpenSubKey(string keyName, string valueName)
         {
-            // The opened key is not disposed.
-            RegistryKey localKey = Registry.LocalMachine.OpenSubKey(keyName);
+            // The opened key is disposed when the method returns.
+            using RegistryKey localKey = Registry.LocalMachine.OpenSubKey(keyName);
             if (localKey == null) return null;
             // A missing value gives null, never an empty string.
             return localKey.GetValue(valueName)?.ToString();
@@ -145,8 +145,8 @@ namespace AdminUI.Installer.UI.Services
         {
             // Both the 32-bit and 64-bit views are opened; either one may be missing and is
             // skipped.
-            RegistryKey uninstallKey32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(uninstallLocation);
-            RegistryKey uninstallKey64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(uninstallLocation);
+            using RegistryKey uninstallKey32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(uninstallLocation);
+            using RegistryKey uninstallKey64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(uninstallLocation);
 
             bool found = false;
             if (uninstallKey32 != null)
@@ -168,7 +168,8 @@ namespace AdminUI.Installer.UI.Services
             foreach (var subKeyName in subKeyNames)
             {
                 // A subkey removed since enumeration opens as null; the null check below skips it.
-                RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView).OpenSubKey(uninstallLocation + @"\" + subKeyName);
+                // Each key is disposed at the end of its pass.
+                using RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView).OpenSubKey(uninstallLocation + @"\" + subKeyName);
 
                 string[] valueNames = key?.GetValueNames();
 

@@ -32,7 +32,7 @@ namespace AdminUI.Installer.UI.States
                 Task.Run(() => prerequisitesChecker.HasIIS()),
                 Task.Run(() => prerequisitesChecker.HasNetCore()),
                 Task.Run(() => prerequisitesChecker.HasNetFramework())
-            }).ContinueWith(StateCheckingFinished);
+            }).ContinueWith(StateCheckingFinished).Unwrap();
         }
 
         private async Task StateCheckingFinished(Task<bool[]> requisitesOutcome)

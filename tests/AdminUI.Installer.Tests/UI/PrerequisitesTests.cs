@@ -1,5 +1,6 @@
 extern alias ui;
 
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ui::AdminUI.Installer.UI.Services;
@@ -28,6 +29,13 @@ namespace AdminUI.Installer.Tests.UI
                 this.Values.TryGetValue(keyName + "\\" + valueName, out var value) ? value : null;
 
             protected override bool HasRuntimeAndIISModule() => this.RuntimeAndModule;
+        }
+
+        private class FailingPrerequisitesChecker : IPrerequisitesChecker
+        {
+            public bool HasIIS() => true;
+            public bool HasNetCore() => throw new InvalidOperationException("Registry unavailable");
+            public bool HasNetFramework() => true;
         }
 
         [Theory]
@@ -59,6 +67,16 @@ namespace AdminUI.Installer.Tests.UI
             Assert.Equal(missing == "IIS", viewModel.MissingIIS);
             Assert.Equal(missing == "NetFx", viewModel.MissingNetFx);
             Assert.Equal(missing == "NetCore", viewModel.MissingNetCore);
+        }
+
+        [Fact]
+        public async Task CheckSystemRequirements_FailsWhenACheckThrows()
+        {
+            var harness = new InstallerHarness();
+            harness.Container.Options.AllowOverridingRegistrations = true;
+            harness.Container.RegisterInstance<IPrerequisitesChecker>(new FailingPrerequisitesChecker());
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => harness.GoTo<ICheckSystemRequirements>().CheckRequisitesExist());
         }
     }
 }
