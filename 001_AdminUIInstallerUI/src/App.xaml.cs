@@ -41,9 +41,8 @@ namespace AdminUI.Installer.UI
                 return;
             }
 
-            // Unknown and Full show the wizard. Embedded and None never show a window, and only an
-            // Uninstall action does any work there. Any other display value falls through and
-            // returns without showing or quitting.
+            // Unknown and Full show the wizard. Embedded, None and Passive never show a window,
+            // and only an Uninstall action does any work there.
             switch (bootstrapperApplication.Command.Display)
             {
                 case Display.Unknown:
@@ -52,6 +51,7 @@ namespace AdminUI.Installer.UI
                     break;
                 case Display.Embedded:
                 case Display.None:
+                case Display.Passive:
                     if (bootstrapperApplication.Command.Action == LaunchAction.Uninstall)
                     {
                         await container.GetInstance<SilentUninstallActionHandler>().Execute();
@@ -173,6 +173,11 @@ namespace AdminUI.Installer.UI
         /// constructed.
         /// </summary>
         public static bool DebugRunnerActive = false;
+        /// <summary>
+        /// 1603 is the Windows Installer code for a fatal error, which Burn reports as the exit
+        /// code.
+        /// </summary>
+        private const int ERROR_INSTALL_FAILURE = 1603;
         private App _app;
 
         protected override void Run()
@@ -185,8 +190,11 @@ namespace AdminUI.Installer.UI
 
                 Engine.Quit(0);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // A failure to start or run the UI is logged and still ends the engine, as a failure.
+                Engine.Log(LogLevel.Error, e.ToString());
+                Engine.Quit(ERROR_INSTALL_FAILURE);
             }
         }
 

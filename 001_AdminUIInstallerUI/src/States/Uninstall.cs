@@ -53,11 +53,17 @@ namespace AdminUI.Installer.UI.States
             var AllToRemove = bundle.Packages.Where(x => x.CurrentState == PackageState.Present).All(x => x.RequestedState == RequestState.Absent);
             var action = AllToRemove ? LaunchAction.Uninstall : LaunchAction.Modify;
             await shellService.Plan(action);
-            // The handler is attached only around Apply. If Apply throws, it is never detached and
-            // the state does not advance.
+            // The handler is attached only around Apply, and detached even if Apply throws; the
+            // state then does not advance.
             shellService.ShellProgress += OnShellProgress;
-            await shellService.Apply();
-            shellService.ShellProgress -= OnShellProgress;
+            try
+            {
+                await shellService.Apply();
+            }
+            finally
+            {
+                shellService.ShellProgress -= OnShellProgress;
+            }
             SetNextState<IModifyComplete>();
         }
 
