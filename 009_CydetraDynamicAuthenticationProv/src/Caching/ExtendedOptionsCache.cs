@@ -25,7 +25,13 @@ public class ExtendedOptionsCache<TOptions> : IExtendedOptionsMonitorCache<TOpti
     /// <summary>
     /// Clear the cache.
     /// </summary>
-    public void Clear() => cache.Clear();
+    public void Clear()
+    {
+        lock (cache)
+        {
+            cache.Clear();
+        }
+    }
 
     /// <summary>
     /// Gets a named options instance, or adds a new instance created with createOptions.
