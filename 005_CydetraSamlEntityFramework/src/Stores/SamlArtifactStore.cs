@@ -82,8 +82,8 @@ public class SamlArtifactStore : ISamlArtifactStore
             logger.LogDebug($"{key} already present in database");
         }
 
-        // Save failures, such as a concurrent insert of the same key, are logged and swallowed, so
-        // callers cannot tell whether the artifact was persisted.
+        // Save failures, such as a concurrent insert of the same key, are logged and passed on to
+        // the caller, which must not hand out an artifact that was not persisted.
         try
         {
             await context.SaveChangesAsync();
@@ -91,6 +91,7 @@ public class SamlArtifactStore : ISamlArtifactStore
         catch (Exception ex)
         {
             logger.LogWarning("Failure adding {key} in database: {message}", key, ex.Message);
+            throw;
         }
     }
 

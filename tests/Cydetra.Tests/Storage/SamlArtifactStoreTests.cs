@@ -75,9 +75,9 @@ public sealed class SamlArtifactStoreTests : IDisposable
     }
 
     [Fact]
-    public async Task Store_SwallowsAFailedSave()
+    public async Task Store_PassesOnAFailedSave()
     {
-        await this.store.Store("AAQAAMh48", Data("<Response/>", entityId: null));
+        await Assert.ThrowsAsync<DbUpdateException>(() => this.store.Store("AAQAAMh48", Data("<Response/>", entityId: null)));
 
         Assert.Empty(await this.context.SamlArtifacts.AsNoTracking().ToListAsync());
     }
