@@ -1,7 +1,11 @@
+using System.Collections.Concurrent;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Xml;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 using Cydetra.IdentityModel.Metadata;
+using Cydetra.Saml.Caching;
 using Cydetra.Saml.Configuration;
 using Cydetra.Saml.Extensions;
 using Cydetra.Saml.Generators;
@@ -12,6 +16,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens.Saml2;
 using Xunit;
+using EncryptionMethod = System.Security.Cryptography.Xml.EncryptionMethod;
 
 namespace Cydetra.Tests.Saml;
 
@@ -48,6 +53,67 @@ public class SamlSignatureTests
 
         received.SetAttribute("Destination", "https://attacker.test/sso");
         Assert.False((await validationService.ValidateXmlSignature(received, new[] { certificate })).IsValid);
+    }
+
+    [Fact]
+    public async Task EncryptedAssertion_WithItsEncryptedKeyBesideTheEncryptedData_IsDecrypted()
+    {
+        using var certificate = TestCertificate.Create("sp.test");
+        using var services = CreateServices();
+        using var aes = Aes.Create();
+        var assertion = "<saml:Assertion xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_a\"/>".CreateFromString().DocumentElement;
+        var data = new EncryptedData
+        {
+            Type = EncryptedXml.XmlEncElementUrl, EncryptionMethod = new EncryptionMethod(EncryptedXml.XmlEncAES256Url),
+            CipherData = new CipherData(new EncryptedXml().EncryptData(assertion, aes, false))
+        };
+        var key = new EncryptedKey
+        {
+            EncryptionMethod = new EncryptionMethod(EncryptedXml.XmlEncRSAOAEPUrl),
+            CipherData = new CipherData(EncryptedXml.EncryptKey(aes.Key, certificate.GetRSAPublicKey(), true))
+        };
+        var encrypted = ("<saml:EncryptedAssertion xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\">"
+            + data.GetXml().OuterXml + key.GetXml().OuterXml + "</saml:EncryptedAssertion>").CreateFromString().DocumentElement;
+
+        var decrypted = await services.GetRequiredService<ISamlDecryptionService>().DecryptXml(encrypted, certificate.GetRSAPrivateKey());
+
+        Assert.Equal("_a", decrypted.GetAttribute("ID"));
+    }
+
+    [Fact]
+    public async Task SameMessageIdTwiceAtOnce_IsReportedAsReplayedOnce()
+    {
+        var service = new ReplayDetectionService(new SlowReplayCache());
+
+        var results = await Task.WhenAll(service.IsReplayed("_id"), service.IsReplayed("_id"));
+
+        Assert.Equal(new[] { false, true }, results.OrderBy(x => x));
+    }
+
+    [Fact]
+    public void IndexedEndpoints_WithNoneMarkedDefault_GiveTheFirstUnmarkedOne()
+    {
+        var endpoints = new IndexedCollectionWithDefault<IndexedEndpoint>();
+        foreach (var (index, isDefault) in new[] { (1, (bool?)false), (2, null), (3, null) })
+        {
+            endpoints.Add(index, new IndexedEndpoint(index, new Uri("urn:binding"), new Uri("https://sp.test/acs/" + index)) { IsDefault = isDefault });
+        }
+
+        Assert.Equal(2, endpoints.Default.Index);
+    }
+
+    /// <summary>A replay cache that answers after a short wait, as a remote one does.</summary>
+    private sealed class SlowReplayCache : IReplayCache
+    {
+        private readonly ConcurrentDictionary<string, bool> ids = new();
+
+        public async Task<bool> IsInCache(string messageId)
+        {
+            await Task.Delay(50);
+            return this.ids.ContainsKey(messageId);
+        }
+
+        public Task AddMessageId(string messageId) => Task.FromResult(this.ids.TryAdd(messageId, true));
     }
 
     [Fact]

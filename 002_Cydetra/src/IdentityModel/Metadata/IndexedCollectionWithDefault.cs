@@ -5,9 +5,9 @@ namespace Cydetra.IdentityModel.Metadata
     public class IndexedCollectionWithDefault<T> : SortedList<int, T> where T : class, IIndexedEntryWithDefault
     {
         /// <summary>
-        /// Values are ordered by index. Picks the first entry with IsDefault true, else the last
+        /// Values are ordered by index. Picks the first entry with IsDefault true, else the first
         /// one with null, else the first entry. Returns null when empty. Example: 1=false, 2=null,
-        /// 3=null gives 3.
+        /// 3=null gives 2.
         /// </summary>
         public T Default
         {
@@ -22,7 +22,7 @@ namespace Cydetra.IdentityModel.Metadata
                         return entry;
                     }
 
-                    if (entry.IsDefault == null)
+                    if (entry.IsDefault == null && result == null)
                     {
                         result = entry;
                     }

@@ -4,6 +4,12 @@ namespace Cydetra.Saml.Services;
 
 public class ReplayDetectionService : IReplayDetectionService
 {
+    /// <summary>
+    /// Shared by every instance, so the check and the add of one call finish before another call
+    /// checks.
+    /// </summary>
+    private static readonly SemaphoreSlim Gate = new(1, 1);
+
     private readonly IReplayCache cache;
 
     public ReplayDetectionService(IReplayCache cache)
@@ -19,15 +25,23 @@ public class ReplayDetectionService : IReplayDetectionService
             throw new ArgumentException( "Value cannot be null or whitespace.", nameof( messageId ) );
         }
 
-        // The check and the add are two separate awaits, so concurrent calls with the same ID may
-        // both get false.
-        if (await cache.IsInCache( messageId ))
+        // The check and the add are two separate awaits, so they run inside the gate; otherwise
+        // concurrent calls with the same ID could both get false.
+        await Gate.WaitAsync();
+        try
         {
-            return true; // assertion is replayed (because we've seen it before)
-        }
+            if (await cache.IsInCache( messageId ))
+            {
+                return true; // assertion is replayed (because we've seen it before)
+            }
 
-        // message is not in cache (cache miss), so add it to cache
-        await cache.AddMessageId( messageId );
-        return false; // assertion is not replayed (we haven't seen it before)
+            // message is not in cache (cache miss), so add it to cache
+            await cache.AddMessageId( messageId );
+            return false; // assertion is not replayed (we haven't seen it before)
+        }
+        finally
+        {
+            Gate.Release();
+        }
     }
 }

@@ -44,9 +44,13 @@ public class EncryptedDataSerializer
             {
                 if (keyInfoClause is KeyInfoEncryptedKey keyInfoEncryptedKey)
                 {
-                    // The EncryptedKey is appended as a direct child of EncryptedData, after the
-                    // existing children, so that decryption can find the key.
-                    xmlElement.AppendChild( keyInfoEncryptedKey.GetXml() );
+                    // The EncryptedKey is imported and appended to the KeyInfo of EncryptedData,
+                    // which is added before CipherData when missing, so that decryption can find
+                    // the key.
+                    var keyInfoElement = xmlElement["KeyInfo", SignedXml.XmlDsigNamespaceUrl]
+                        ?? (XmlElement)xmlElement.InsertBefore( xmlElement.OwnerDocument.CreateElement( "KeyInfo", SignedXml.XmlDsigNamespaceUrl ),
+                            xmlElement["CipherData", EncryptedXml.XmlEncNamespaceUrl] );
+                    keyInfoElement.AppendChild( xmlElement.OwnerDocument.ImportNode( keyInfoEncryptedKey.GetXml(), true ) );
                 }
             }
         }
