@@ -39,6 +39,20 @@ public class SingleLogoutTests
     }
 
     [Fact]
+    public async Task LogoutRequestNamingTheUserByEmail_SignsTheUserOut()
+    {
+        using var idp = new IdpHost();
+        await idp.SignOnAsync(IdpHost.SpId);
+        var request = IdpHost.Message("LogoutRequest", IdpHost.SpId, IdpHost.IdpId + "/saml/slo",
+            "<saml:NameID Format=\"urn:oasis:names:tc:SAML:1.1:nameid-format:emailAddress\">alice@example.test</saml:NameID>");
+
+        var toSp = (await idp.SendAsync("/saml/slo?" + IdpHost.RedirectQuery(request, "SAMLRequest", "sp-state"))).Headers.Location!;
+
+        Assert.False(idp.SignedIn);
+        Assert.Equal(IdpHost.Slo, toSp.GetLeftPart(UriPartial.Path));
+    }
+
+    [Fact]
     public async Task IterativeSlo_KeepsOnlyTheSessionsSamlClients_SkippingOtherAndUnknownClients()
     {
         using var idp = new IdpHost();

@@ -21,7 +21,7 @@ namespace Cydetra.Saml.Services
 
         /// <summary>
         /// Compares the current subject with the requested one; for the email format, the user's
-        /// email claim replaces the requested id when present.
+        /// email claim replaces the current subject when present.
         /// </summary>
         public bool IsCurrentUser(string currentSubjectId, string requestedSubjectId, IList<Claim> userClaims, string format = null)
         {
@@ -44,8 +44,8 @@ namespace Cydetra.Saml.Services
                 // if email claim set, return result
                 if (!string.IsNullOrWhiteSpace(email))
                 {
-                    // A non-blank email claim decides alone; requestedSubjectId is then ignored.
-                    return currentSubjectId == email;
+                    // A non-blank email claim stands for the user; currentSubjectId is then ignored.
+                    return requestedSubjectId == email;
                 }
             }
 
