@@ -15,7 +15,7 @@ namespace Cydetra.IdentityModel.Tokens
         /// Defaults to RSA-SHA256 for the signature and SHA-256 for the digest.
         /// </summary>
         public X509SigningCredentials(X509Certificate2 certificate)
-            : base(new X509SecurityKey(certificate), SecurityAlgorithms.RsaSha256, SecurityAlgorithms.Sha256)
+            : base(new X509SecurityKey(certificate), SecurityAlgorithms.RsaSha256Signature, SecurityAlgorithms.Sha256Digest)
         {
             this.Certificate = certificate;
         }
