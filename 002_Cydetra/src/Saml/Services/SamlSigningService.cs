@@ -36,7 +36,8 @@ public class SamlSigningService : ISamlSigningService
 
         // Fails early when the certificate has no usable RSA or ECDSA private key, before any
         // hashing is done.
-        if (GetPrivateKey(signingCertificate) == null)
+        using var privateKey = GetPrivateKey(signingCertificate);
+        if (privateKey == null)
         {
             throw new SigningKeyException("Invalid signing certificate. Certificate must contain private key");
         }
@@ -56,7 +57,7 @@ public class SamlSigningService : ISamlSigningService
         // query parameter; for example '+' becomes %2B.
         return Task.FromResult(Uri.EscapeDataString(Convert.ToBase64String(
             signatureDescription
-            .CreateFormatter(GetPrivateKey(signingCertificate))
+            .CreateFormatter(privateKey)
             .CreateSignature(digest))));
     }
 
@@ -77,7 +78,7 @@ public class SamlSigningService : ISamlSigningService
             throw new ArgumentNullException(nameof(options));
         }
 
-        var key = GetPrivateKey(signingCertificate);
+        using var key = GetPrivateKey(signingCertificate);
         if (key == null)
         {
             throw new SigningKeyException("Invalid signing certificate. Certificate must contain private key");

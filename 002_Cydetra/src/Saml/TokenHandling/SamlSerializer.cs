@@ -66,8 +66,9 @@ public class SamlSerializer : Saml2Serializer
 
 
         // This blocks on the async decryption because the overridden base method is synchronous.
+        using var encryptionKey = encryptionCertificate!.GetRSAPrivateKey();
         var nameIdElement = decryptionService
-            .DecryptXml( nameIdXmlElement, encryptionCertificate!.GetRSAPrivateKey() )
+            .DecryptXml( nameIdXmlElement, encryptionKey )
             .Result;
 
         // A null result from decryption becomes a SAML-specific exception rather than a failure
