@@ -65,6 +65,23 @@ public class ServiceProviderTests
         Assert.True(sp.HasCookie("Saml2pCorrelation"));
     }
 
+    [Fact]
+    public void Messages_WriteTheirElementsInTheProtocolSchemasOrder()
+    {
+        var request = new SamlRequest
+        {
+            Type = "AuthnRequest", Issuer = new EntityId(SpHost.SpId), Subject = new Saml2Subject(new Saml2NameIdentifier("alice")),
+            NameIdPolicy = new NameIdPolicy { Format = "urn:oasis:names:tc:SAML:1.1:nameid-format:emailAddress" }
+        }.ToXml();
+        var response = new SamlResponse
+        {
+            Type = "Response", Status = new SamlResponseStatus("urn:oasis:names:tc:SAML:2.0:status:Requester") { Message = "denied", Detail = "no such user" }
+        }.ToXml();
+
+        Assert.Equal(["Issuer", "Subject", "NameIDPolicy"], XElement.Parse(request.OuterXml).Elements().Select(e => e.Name.LocalName));
+        Assert.Equal(["StatusCode", "StatusMessage", "StatusDetail"], XElement.Parse(response.OuterXml).Element(Protocol + "Status")!.Elements().Select(e => e.Name.LocalName));
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -208,8 +225,10 @@ public class ServiceProviderTests
         Assert.Equal("idp-state", query["RelayState"]);
     }
 
-    [Fact]
-    public async Task ArtifactAtTheAcs_IsResolvedOverTheBackChannel_AndSignsTheUserIn()
+    [Theory]
+    [InlineData(Success)]
+    [InlineData("urn:oasis:names:tc:SAML:2.0:status:Responder")]
+    public async Task ArtifactAtTheAcs_IsResolvedOverTheBackChannel_AndSignsTheUserInOnlyWhenItsStatusIsSuccess(string status)
     {
         using var sp = new SpHost();
         var (request, relayState) = await sp.ChallengeAsync();
@@ -221,7 +240,7 @@ public class ServiceProviderTests
             var answer = new SamlArtifactResponse
             {
                 Issuer = new EntityId(SpHost.IdpId), InResponseTo = new Saml2Id((string)resolve.Attribute("ID")), IssueInstant = DateTime.UtcNow.ToSamlDateTimeString(),
-                Status = new SamlResponseStatus(Success), SamlMessageXml = (await SpHost.Response((string)request.Attribute("ID"))).OuterXml
+                Status = new SamlResponseStatus(status), SamlMessageXml = (await SpHost.Response((string)request.Attribute("ID"))).OuterXml
             };
             return await sp.Get<ISamlBindingService>().CreateSoapBindingPayload(new SoapBindingRequest
             {
@@ -229,7 +248,15 @@ public class ServiceProviderTests
             });
         };
 
-        var response = await sp.SendAsync($"/saml/acs?SAMLart={Uri.EscapeDataString(artifact)}&RelayState={relayState}");
+        var url = $"/saml/acs?SAMLart={Uri.EscapeDataString(artifact)}&RelayState={relayState}";
+        if (status != Success)
+        {
+            var refusal = await Assert.ThrowsAnyAsync<Exception>(() => sp.SendAsync(url));
+            Assert.Contains("Invalid Saml Artifact Response", refusal.InnerException?.Message ?? refusal.Message);
+            return;
+        }
+
+        var response = await sp.SendAsync(url);
 
         Assert.Equal("/me", response.Headers.Location?.OriginalString);
         Assert.Contains(ClaimTypes.NameIdentifier + "=alice", await (await sp.SendAsync("/me")).Content.ReadAsStringAsync());

@@ -83,9 +83,12 @@ namespace Cydetra.Saml.Models
 
             IssueInstant = artifactResponse.Attribute("IssueInstant")?.Value;
 
-            // InResponseTo is always set, even when the attribute is absent, so the Saml2Id
-            // receives a null value in that case.
-            InResponseTo = new Saml2Id(artifactResponse.Attribute("InResponseTo")?.Value);
+            // InResponseTo is set only when the attribute holds a value, and stays null otherwise.
+            var inResponseToString = artifactResponse.Attribute("InResponseTo")?.Value;
+            if (!string.IsNullOrWhiteSpace(inResponseToString))
+            {
+                InResponseTo = new Saml2Id(inResponseToString);
+            }
 
             var issuerString = artifactResponse.Elements().FirstOrDefault(x => x.Name.LocalName == "Issuer")?.Value;
             if (!string.IsNullOrWhiteSpace(issuerString))
@@ -111,16 +114,15 @@ namespace Cydetra.Saml.Models
                 SamlMessageType = samlMessage.Name.LocalName;
             }
 
-            // Status is looked up as a direct child of the envelope root, not of the
-            // ArtifactResponse.
-            var statusCodeElement = xml.Element(SamlConstants.NameSpaces.Protocol + "Status")?.Element(SamlConstants.NameSpaces.Protocol + "StatusCode");
+            // Status is looked up as a direct child of the ArtifactResponse.
+            var statusCodeElement = artifactResponse.Element(SamlConstants.NameSpaces.Protocol + "Status")?.Element(SamlConstants.NameSpaces.Protocol + "StatusCode");
             var statusCodeString = statusCodeElement?.Attribute("Value")?.Value;
             if (!string.IsNullOrWhiteSpace(statusCodeString))
             {
                 Status = new SamlResponseStatus(statusCodeString)
                 {
-                    Message = statusCodeElement.Element(SamlConstants.NameSpaces.Protocol + "StatusMessage")?.Value,
-                    Detail = statusCodeElement.Element(SamlConstants.NameSpaces.Protocol + "StatusDetail")?.Value
+                    Message = statusCodeElement.Parent.Element(SamlConstants.NameSpaces.Protocol + "StatusMessage")?.Value,
+                    Detail = statusCodeElement.Parent.Element(SamlConstants.NameSpaces.Protocol + "StatusDetail")?.Value
                 };
             }
         }

@@ -200,9 +200,9 @@ namespace Cydetra.Saml.Models
                 if (!string.IsNullOrWhiteSpace(subNameId))
                 {
                     Subject = new Saml2Subject(new Saml2NameIdentifier(subNameId));
-                    // A missing Format gives null, which IsWellFormedUriString rejects, so Format
+                    // A missing or relative Format is rejected by IsWellFormedUriString, so Format
                     // is then simply not set.
-                    if (Uri.IsWellFormedUriString(subNameFormat, UriKind.RelativeOrAbsolute))
+                    if (Uri.IsWellFormedUriString(subNameFormat, UriKind.Absolute))
                     {
                         Subject.NameId.Format = new Uri(subNameFormat);
                     }
@@ -235,8 +235,8 @@ namespace Cydetra.Saml.Models
         public Saml2Subject Subject { get; set; }
 
         /// <summary>
-        /// Child elements are written in this order: NameIDPolicy, RequestedAuthnContext, Scoping,
-        /// NameID, Subject, SessionIndex, all after Issuer.
+        /// Child elements are written in this order: Subject, NameIDPolicy, RequestedAuthnContext,
+        /// Scoping, NameID, SessionIndex, all after Issuer.
         /// </summary>
         public override XmlElement ToXml()
         {
@@ -252,6 +252,11 @@ namespace Cydetra.Saml.Models
             if (this.ForceAuthentication)
             {
                 request.AddAttributeIfNotNull("ForceAuthn", "true");
+            }
+
+            if (this.Subject != null)
+            {
+                request.Add(this.Subject.ToXml());
             }
 
             if (this.NameIdPolicy != null)
@@ -299,11 +304,6 @@ namespace Cydetra.Saml.Models
             {
                 nameIdElement.AddAttributeIfNotNull("SPNameQualifier", this.NameId?.SPNameQualifier);
                 nameIdElement.AddAttributeIfNotNull("Format", this.NameId?.Format);
-            }
-
-            if (this.Subject != null)
-            {
-                request.Add(this.Subject.ToXml());
             }
 
             if (!string.IsNullOrWhiteSpace(SessionIndex))

@@ -118,8 +118,8 @@ namespace Cydetra.Saml.Models
             {
                 Status = new SamlResponseStatus(statusCodeString)
                 {
-                    Message = statusCodeElement.Element(SamlConstants.NameSpaces.Protocol + "StatusMessage")?.Value,
-                    Detail = statusCodeElement.Element(SamlConstants.NameSpaces.Protocol + "StatusDetail")?.Value
+                    Message = statusCodeElement.Parent.Element(SamlConstants.NameSpaces.Protocol + "StatusMessage")?.Value,
+                    Detail = statusCodeElement.Parent.Element(SamlConstants.NameSpaces.Protocol + "StatusDetail")?.Value
                 };
             }
 
@@ -169,19 +169,19 @@ namespace Cydetra.Saml.Models
                 var statusElement = new XElement(SamlConstants.NameSpaces.Protocol + "Status");
                 var statusCodeElement = new XElement(SamlConstants.NameSpaces.Protocol + "StatusCode",
                     new XAttribute("Value", this.Status.Code));
+                statusElement.Add(statusCodeElement);
                 if (!string.IsNullOrWhiteSpace(this.Status.Message))
                 {
-                    statusCodeElement.Add(new XElement(
+                    statusElement.Add(new XElement(
                         SamlConstants.NameSpaces.Protocol + "StatusMessage", this.Status.Message));
                 }
 
                 if (!string.IsNullOrWhiteSpace(this.Status.Detail))
                 {
-                    statusCodeElement.Add(new XElement(
+                    statusElement.Add(new XElement(
                         SamlConstants.NameSpaces.Protocol + "StatusDetail", this.Status.Detail));
                 }
 
-                statusElement.Add(statusCodeElement);
                 doc.Add(statusElement);
             }
 
