@@ -83,14 +83,15 @@ public class ServiceProviderTests
     }
 
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public async Task Acs_SignedResponseToTheRequest_SignsTheUserInWithNameIdAndAttributes(bool encrypted)
+    [InlineData(false, "s1")]
+    [InlineData(true, "s1")]
+    [InlineData(false, null)]
+    public async Task Acs_SignedResponseToTheRequest_SignsTheUserInWithNameIdAndAttributes(bool encrypted, string sessionIndex)
     {
-        using var sp = new SpHost();
+        using var sp = new SpHost(configure: o => o.IdPSessionIndexClaimType = "sid");
         var (request, relayState) = await sp.ChallengeAsync();
 
-        var response = await sp.SendAsync("/saml/acs", SpHost.Form(await SpHost.Response((string)request.Attribute("ID"), encrypt: encrypted), relayState));
+        var response = await sp.SendAsync("/saml/acs", SpHost.Form(await SpHost.Response((string)request.Attribute("ID"), encrypt: encrypted, sessionIndex: sessionIndex), relayState));
 
         Assert.Equal("/me", response.Headers.Location?.OriginalString);
         var claims = await (await sp.SendAsync("/me")).Content.ReadAsStringAsync();
@@ -106,6 +107,7 @@ public class ServiceProviderTests
     [InlineData("inResponseTo", "Invalid InResponseTo value")]
     [InlineData("issuer", "InvalidIdentityProvider")]
     [InlineData("relayState", "Invalid RelayState value")]
+    [InlineData("sigAlg", "SignatureAlgorithmMissing")]
     public async Task Acs_ResponseBreakingARule_IsRefusedWithTheCodesError(string fault, string error)
     {
         using var sp = new SpHost();
@@ -121,7 +123,10 @@ public class ServiceProviderTests
             _ => await SpHost.Response(id)
         };
 
-        var refusal = await Assert.ThrowsAnyAsync<Exception>(() => sp.SendAsync("/saml/acs", SpHost.Form(response, fault == "relayState" ? "other" : relayState)));
+        // "sigAlg": the redirect binding with a Signature but no SigAlg parameter.
+        var refusal = await Assert.ThrowsAnyAsync<Exception>(async () => await (fault == "sigAlg"
+            ? sp.SendAsync("/saml/acs?" + Regex.Replace(await sp.RedirectQuery(response, "SAMLResponse", relayState), "&SigAlg=[^&]*", ""))
+            : sp.SendAsync("/saml/acs", SpHost.Form(response, fault == "relayState" ? "other" : relayState))));
 
         Assert.Contains(error, refusal.InnerException?.Message ?? refusal.Message);
         Assert.Equal("", await (await sp.SendAsync("/me")).Content.ReadAsStringAsync());

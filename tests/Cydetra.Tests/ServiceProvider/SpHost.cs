@@ -137,7 +137,7 @@ internal sealed class SpHost : IDisposable
 
     /// <summary>The IdP's signed Response with an assertion about "alice" (signed, and encrypted for the SP when asked); unsolicited when inResponseTo is null.</summary>
     public static async Task<XmlElement> Response(string inResponseTo, string destination = Acs, string issuer = IdpId,
-        X509Certificate2 signer = null, DateTime? issued = null, bool encrypt = false)
+        X509Certificate2 signer = null, DateTime? issued = null, bool encrypt = false, string sessionIndex = "s1")
     {
         var now = issued ?? DateTime.UtcNow;
         var requestId = inResponseTo == null ? null : new Saml2Id(inResponseTo);
@@ -152,7 +152,7 @@ internal sealed class SpHost : IDisposable
             Statements =
             {
                 new Saml2AttributeStatement(new Saml2Attribute("email", "alice@example.test")),
-                new Saml2AuthenticationStatement(new Saml2AuthenticationContext(new Uri("urn:oasis:names:tc:SAML:2.0:ac:classes:Password")), now) { SessionIndex = "s1" }
+                new Saml2AuthenticationStatement(new Saml2AuthenticationContext(new Uri("urn:oasis:names:tc:SAML:2.0:ac:classes:Password")), now) { SessionIndex = sessionIndex }
             }
         };
         var xml = new SamlResponse
@@ -178,10 +178,12 @@ internal sealed class SpHost : IDisposable
     }
 
     /// <summary>An IdP's message in the HTTP-Redirect binding (deflated and signed) through the project's binding service.</summary>
-    public Task<string> RedirectQuery(SamlMessage message, string parameter, string relayState)
+    public Task<string> RedirectQuery(SamlMessage message, string parameter, string relayState) => this.RedirectQuery(message.ToXml(), parameter, relayState);
+
+    public Task<string> RedirectQuery(XmlElement message, string parameter, string relayState)
         => this.Get<ISamlBindingService>().CreateRedirectBindingQueryString(new RedirectBindingRequest
         {
-            Message = message.ToXml(), MessageParameter = parameter, RelayState = relayState, SignatureAlgorithm = SignedXml.XmlDsigRSASHA256Url,
+            Message = message, MessageParameter = parameter, RelayState = relayState, SignatureAlgorithm = SignedXml.XmlDsigRSASHA256Url,
             SigningCertificate = IdpCert, SigningOptions = new SigningOptions()
         });
 

@@ -112,11 +112,11 @@ public abstract class SamlResponseParserBase<TMessage> : ISamlMessageParser<TMes
         samlResponse.Assertion = token.Assertion;
 
         // The session index claim is added only when a claim type is configured, and only from the
-        // first authentication statement if there is one.
+        // first authentication statement if there is one and it carries a session index.
         if (!string.IsNullOrWhiteSpace(samlOptions.IdPSessionIndexClaimType))
         {
             var authStatement = samlResponse.Assertion.Statements.OfType<Saml2AuthenticationStatement>().FirstOrDefault();
-            if (authStatement != null)
+            if (authStatement?.SessionIndex != null)
             {
                 samlResponse.Identity.AddClaim(new System.Security.Claims.Claim(samlOptions.IdPSessionIndexClaimType, authStatement.SessionIndex));
             }

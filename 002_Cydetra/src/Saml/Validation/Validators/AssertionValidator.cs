@@ -145,12 +145,12 @@ internal class AssertionValidator : ValidatorDecorator
         }
 
         // The session index comes from the first authentication statement only. When there is
-        // none, no claim is added.
+        // none, or it carries no session index, no claim is added.
         if (!string.IsNullOrWhiteSpace(this.options.IdPSessionIndexClaimType))
         {
             var statement = response.Assertion.Statements.OfType<Saml2AuthenticationStatement>().FirstOrDefault();
 
-            if (statement != null)
+            if (statement?.SessionIndex != null)
             {
                 response.Identity.AddClaim(new Claim(this.options.IdPSessionIndexClaimType, statement.SessionIndex));
             }

@@ -26,9 +26,9 @@ internal class NewAssertionAuthStatementValidator : ISamlMessageValidator
             throw new ArgumentException("SAML Message is not SamlResponse");
         }
         
-        // Assertion is read without a null check here, unlike in AssertionAuthStatementValidator.
+        // A response without an assertion counts as one without an authentication statement.
         var authenticationStatements =
-            samlResponse.Assertion.Statements.OfType<Saml2AuthenticationStatement>().ToList();
+            samlResponse.Assertion?.Statements.OfType<Saml2AuthenticationStatement>().ToList() ?? [];
 
         if (!authenticationStatements.Any())
         {

@@ -78,7 +78,7 @@ internal class NewIssueInstantValidator
                 validationContext.AddError(error);
             }
         }
-        else if (timeDifference.Duration() >= TimeSpan.FromSeconds(timeComparisonTolerance))
+        else if (timeDifference.Duration() > TimeSpan.FromSeconds(timeComparisonTolerance))
         {
             var error = new IssueInstantFuture(
                 GetType(),

@@ -125,12 +125,12 @@ internal class NewSamlResponseSignatureValidator : ISamlMessageValidator
 
     private async Task VerifyRedirectMessageSignature(ISamlMessageValidationContext validationContext, IReadOnlyCollection<X509Certificate2> signingCertificates)
     {
-        // A missing algorithm is recorded, but verification still proceeds and will report its own
-        // result too.
+        // A missing algorithm is recorded, and the signature cannot be verified without it.
         if (string.IsNullOrWhiteSpace(validationContext.SignatureAlgorithm))
         {
             var error = new SignatureAlgorithmMissing(this.GetType(), validationContext.EntityId);
             validationContext.AddError(error);
+            return;
         }
 
         var requestOrResponse = validationContext.SamlMessage switch
