@@ -722,7 +722,7 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p
             }
 
             // The InResponseTo check uses the message Id stored when the logout request was sent.
-            if (data.MessageId != samlResponse?.InResponseTo.Value)
+            if (data.MessageId != samlResponse?.InResponseTo?.Value)
             {
                 return await ProcessLogoutResponseError("Logout Response InResponseTo value on request does not match stored UserId");
             }
