@@ -84,7 +84,8 @@ public abstract class SamlResponseParserBase<TMessage> : ISamlMessageParser<TMes
             {
                 // The decrypted element replaces AssertionXml, so ReadToken and later steps treat
                 // it like a plain assertion.
-                samlResponse.AssertionXml = await this.decryptionService.DecryptXml(samlResponse.EncryptedAssertionXml, samlOptions.EncryptionCertificate.GetRSAPrivateKey());
+                using var decryptionKey = samlOptions.EncryptionCertificate.GetRSAPrivateKey();
+                samlResponse.AssertionXml = await this.decryptionService.DecryptXml(samlResponse.EncryptedAssertionXml, decryptionKey);
             }
             catch (SamlDecryptionException e)
             {

@@ -74,8 +74,9 @@ internal class EncryptedAssertionValidator : ValidatorDecorator
         {
             // Only a SamlDecryptionException becomes an invalid result. Other exceptions reach the
             // caller.
+            using var decryptionKey = this.options.EncryptionCertificate.GetRSAPrivateKey()!;
             samlResponse.AssertionXml = await this.decryptionService.DecryptXml(encryptedAssertionElement,
-                this.options.EncryptionCertificate.GetRSAPrivateKey()!
+                decryptionKey
             );
         }
         catch (SamlDecryptionException d)
