@@ -15,7 +15,7 @@ public class InMemoryAuthenticationSchemeCache : IAuthenticationSchemeCache
     /// Reloads schemes from the source; its result is copied into a list so repeated enumeration
     /// does not reload.
     /// </summary>
-    private readonly Func<Task<IEnumerable<AuthenticationScheme>>> createOptions;
+    private readonly Func<Task<IEnumerable<AuthenticationScheme>>> loadSchemes;
     private readonly IOptionsMonitor<CachingOptions> optionsMonitor;
     private readonly IDateTimeProvider clock;
     private readonly object cacheLock = new();
@@ -23,11 +23,11 @@ public class InMemoryAuthenticationSchemeCache : IAuthenticationSchemeCache
     internal DateTimeOffset? lastUpdated;
 
     public InMemoryAuthenticationSchemeCache(
-        Func<Task<IEnumerable<AuthenticationScheme>>> createOptions,
+        Func<Task<IEnumerable<AuthenticationScheme>>> loadSchemes,
         IOptionsMonitor<CachingOptions> optionsMonitor,
         IDateTimeProvider clock)
     {
-        this.createOptions = createOptions ?? throw new ArgumentNullException(nameof(createOptions));
+        this.loadSchemes = loadSchemes ?? throw new ArgumentNullException(nameof(loadSchemes));
         this.optionsMonitor = optionsMonitor ?? throw new ArgumentNullException(nameof(optionsMonitor));
         this.clock = clock ?? throw new ArgumentNullException(nameof(clock));
     }
@@ -38,16 +38,16 @@ public class InMemoryAuthenticationSchemeCache : IAuthenticationSchemeCache
     /// </summary>
     public Task<IEnumerable<AuthenticationScheme>> GetAll()
     {
-        var cacheTimeout = optionsMonitor.CurrentValue ?? throw new ArgumentNullException(nameof(optionsMonitor));
+        var cachingOptions = optionsMonitor.CurrentValue ?? throw new ArgumentNullException(nameof(optionsMonitor));
 
         lock (cacheLock)
         {
-            if (!lastUpdated.HasValue || lastUpdated.Value.Add(cacheTimeout.CacheDuration) < clock.UtcNow)
+            if (!lastUpdated.HasValue || lastUpdated.Value.Add(cachingOptions.CacheDuration) < clock.UtcNow)
             {
                 // The Lazy is created under the lock but awaited outside it, so concurrent callers
                 // share one load; a faulted task stays cached until expiry or Clear.
                 cache = new Lazy<Task<IEnumerable<AuthenticationScheme>>>(
-                    async () => (await createOptions()).ToList());
+                    async () => (await loadSchemes()).ToList());
                 // The timestamp is the time the load was scheduled, not when it finished.
                 lastUpdated = clock.UtcNow;
             }
@@ -63,7 +63,7 @@ public class InMemoryAuthenticationSchemeCache : IAuthenticationSchemeCache
     {
         lock (cacheLock)
         {
-            cache = new Lazy<Task<IEnumerable<AuthenticationScheme>>>(async () => (await createOptions()).ToList());
+            cache = new Lazy<Task<IEnumerable<AuthenticationScheme>>>(async () => (await loadSchemes()).ToList());
             lastUpdated = null;
         }
 

@@ -28,7 +28,7 @@ internal class DefaultOptionsMonitorCacheService : IOptionsMonitorService
     public Task LoadSchemes(IEnumerable<DynamicAuthenticationScheme> schemes)
     {
         // Collects schemes that failed so every scheme is attempted before reporting.
-        var exceptions = new List<DynamicAuthenticationScheme>();
+        var failedSchemes = new List<DynamicAuthenticationScheme>();
         foreach (var scheme in schemes)
         {
             try
@@ -47,14 +47,14 @@ internal class DefaultOptionsMonitorCacheService : IOptionsMonitorService
             catch (Exception ex)
             {
                 logger.LogError(ex, "Error loading scheme {scheme} with exception {ex}", scheme.Name, ex.Message);
-                exceptions.Add(scheme);
+                failedSchemes.Add(scheme);
             }
         }
 
-        if (exceptions.Any())
+        if (failedSchemes.Any())
         {
             // Thrown only after all schemes are processed; schemes that succeeded stay registered.
-            throw new FailedToLoadAllSchemesException(exceptions);
+            throw new FailedToLoadAllSchemesException(failedSchemes);
         }
 
         return Task.CompletedTask;
@@ -64,10 +64,10 @@ internal class DefaultOptionsMonitorCacheService : IOptionsMonitorService
     {
         // Looks for a registered Action<TOptions> used to adjust options of that type.
         var optionsAction = typeof(Action<>).MakeGenericType(optionsType);
-        var augmentedOptions = services.GetService(optionsAction);
-        if (augmentedOptions != null)
+        var optionsAugmenter = services.GetService(optionsAction);
+        if (optionsAugmenter != null)
         {
-            dynamic dynamicAction = augmentedOptions;
+            dynamic dynamicAction = optionsAugmenter;
             dynamicAction.Invoke((dynamic)scheme.Options);
         }
     }

@@ -20,8 +20,8 @@ public class InMemoryAuthenticationSchemeStore : IAuthenticationSchemeStore
     public Task<DynamicAuthenticationScheme> GetScheme(string scheme)
     {
         // Returns null when the name is not present.
-        _providers.TryGetValue(scheme, out var name);
-        return Task.FromResult(name);
+        _providers.TryGetValue(scheme, out var dynamicScheme);
+        return Task.FromResult(dynamicScheme);
     }
 
     public Task<IEnumerable<DynamicAuthenticationScheme>> GetAllSchemes() => Task.FromResult(_providers.Values.AsEnumerable());
