@@ -22,7 +22,7 @@ public class AuthenticationHandlerMapper : IDictionary<Type, Type>
         if (typeof(IAuthenticationHandler).IsAssignableFrom(item.Key) &&
             typeof(AuthenticationSchemeOptions).IsAssignableFrom(item.Value))
         {
-            ((IDictionary<Type, Type>)dictionary).Add(item);
+            dictionary.Add(item);
         }
         else
         {
@@ -36,7 +36,7 @@ public class AuthenticationHandlerMapper : IDictionary<Type, Type>
     public void Clear() => dictionary.Clear();
     public bool Contains(KeyValuePair<Type, Type> item) => dictionary.Contains(item);
     public void CopyTo(KeyValuePair<Type, Type>[] array, int arrayIndex) => dictionary.CopyTo(array, arrayIndex);
-    public bool Remove(KeyValuePair<Type, Type> item) => ((IDictionary<Type, Type>)dictionary).Remove(item);
+    public bool Remove(KeyValuePair<Type, Type> item) => dictionary.Remove(item);
     public int Count => dictionary.Count;
     public bool IsReadOnly => dictionary.IsReadOnly;
     /// <summary>

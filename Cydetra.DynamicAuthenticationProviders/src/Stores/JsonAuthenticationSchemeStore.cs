@@ -73,7 +73,7 @@ public class JsonAuthenticationSchemeStore : BaseAuthenticationSchemeStore
                 // Throws for an unknown type name, which skips only this entry.
                 var handlerType = Type.GetType(handlerString, true);
                 var scheme = Map(name, displayName, handlerType, options);
-                schemes.Add((scheme));
+                schemes.Add(scheme);
             }
             catch (Exception ex)
             {
