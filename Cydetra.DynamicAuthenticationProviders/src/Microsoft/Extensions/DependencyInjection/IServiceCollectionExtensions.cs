@@ -34,9 +34,7 @@ namespace Microsoft.Extensions.DependencyInjection
             // added at runtime can be built and refreshed.
             services.Add(ServiceDescriptor.Singleton(typeof(Microsoft.Extensions.Options.IOptionsMonitorCache<>), typeof(ExtendedOptionsCache<>)));
             _ = services.AddSingleton<IOptionsMonitorService, DefaultOptionsMonitorCacheService>();
-            DynamicAuthenticationBuilder builder = new DynamicAuthenticationBuilder(services);
-
-            return builder;
+            return new DynamicAuthenticationBuilder(services);
         }
 
         public static IDynamicAuthenticationBuilder AddOpenIdConnect(this IDynamicAuthenticationBuilder builder, Action<OpenIdConnectOptions> optionsAugmenter = null)
