@@ -261,9 +261,9 @@ public class SamlSignatureValidationService : ISamlSignatureValidationService
         // If the chain has more than one enveloped transform, the last one is returned.
         foreach (var currentTransform in transformChain)
         {
-            if (currentTransform is XmlDsigEnvelopedSignatureTransform environment)
+            if (currentTransform is XmlDsigEnvelopedSignatureTransform envelopedTransform)
             {
-                transform = environment;
+                transform = envelopedTransform;
             }
         }
 

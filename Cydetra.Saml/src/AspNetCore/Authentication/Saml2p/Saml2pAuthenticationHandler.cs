@@ -826,9 +826,9 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p
         {
             Response.AddNoCacheHeaders();
 
-            var location = string.IsNullOrWhiteSpace(endpoint.Query) ? "?" : "&";
+            var separator = string.IsNullOrWhiteSpace(endpoint.Query) ? "?" : "&";
             // The trailing slash is removed before the query is appended.
-            Response.Redirect(endpoint.OriginalString.RemoveTrailingSlash() + location + queryString, false);
+            Response.Redirect(endpoint.OriginalString.RemoveTrailingSlash() + separator + queryString, false);
         }
 
         private bool ProcessLogoutError(string errorMessage)

@@ -47,10 +47,10 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p
         public SamlRequestCorrelationMessage(byte[] data)
         {
             using var stream = new MemoryStream(data);
-            using var bw = new BinaryReader(stream, Encoding.UTF8, true);
-            MessageId = bw.ReadString();
-            RelayState = bw.ReadString();
-            AuthenticationProperties = JsonConvert.DeserializeObject<AuthenticationProperties>(bw.ReadString());
+            using var br = new BinaryReader(stream, Encoding.UTF8, true);
+            MessageId = br.ReadString();
+            RelayState = br.ReadString();
+            AuthenticationProperties = JsonConvert.DeserializeObject<AuthenticationProperties>(br.ReadString());
         }
     }
 }

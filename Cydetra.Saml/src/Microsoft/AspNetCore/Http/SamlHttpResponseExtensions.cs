@@ -69,9 +69,9 @@ internal static class SamlHttpResponseExtensions
 
         // frame-ancestors limits framing of the form-post page to the given origin, and
         // default-src 'none' blocks everything else.
-        var scriptSources = $"default-src 'none'; frame-ancestors {origin}; script-src {unsafeInline} '{autoSubmitScriptHash}';";
+        var cspHeader = $"default-src 'none'; frame-ancestors {origin}; script-src {unsafeInline} '{autoSubmitScriptHash}';";
 
-        response.AddCspHeaders(scriptSources, options.AddDeprecatedHeader);
+        response.AddCspHeaders(cspHeader, options.AddDeprecatedHeader);
     }
 
     public static void AddCspHeaders(this HttpResponse response, string cspHeader, bool addDeprecatedHeader)
