@@ -94,8 +94,7 @@ public class SamlArtifactService : ISamlArtifactService
         try
         {
             // Type code and field lengths are validated by the SamlArtifact constructor.
-            var output = new SamlArtifact( typeCode, endpointIndex, sourceIdBytes, messageHandleBytes );
-            return output;
+            return new SamlArtifact( typeCode, endpointIndex, sourceIdBytes, messageHandleBytes );
         }
         catch (SamlArtifactException ex)
         {

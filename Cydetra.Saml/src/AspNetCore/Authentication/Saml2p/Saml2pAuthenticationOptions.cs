@@ -429,7 +429,7 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p
         /// </summary>
         internal virtual ConfigurationManager<IdpOptions> CreateHttpConfigurationManager(Saml2pAuthenticationOptions options)
         {
-            var configManager = new ConfigurationManager<IdpOptions>(options.IdentityProviderMetadataAddress,
+            return new ConfigurationManager<IdpOptions>(options.IdentityProviderMetadataAddress,
                 new IdpOptionsRetriever(samlMetadataParser, options.RequireValidMetadataSignature) ,new HttpDocumentRetriever(options.Backchannel)
                 {
                     RequireHttps = options.IdentityProviderMetadataRequireHttps
@@ -437,18 +437,14 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p
             {
                 AutomaticRefreshInterval = options.IdentityProviderMetadataRefreshInterval
             };
-
-            return configManager;
         }
 
         internal virtual ConfigurationManager<IdpOptions> CreateFileConfigurationManager(Saml2pAuthenticationOptions options)
         {
-            var configManager = new ConfigurationManager<IdpOptions>(options.IdentityProviderMetadataAddress, new IdpOptionsRetriever(samlMetadataParser, options.RequireValidMetadataSignature), new FileDocumentRetriever())
+            return new ConfigurationManager<IdpOptions>(options.IdentityProviderMetadataAddress, new IdpOptionsRetriever(samlMetadataParser, options.RequireValidMetadataSignature), new FileDocumentRetriever())
                 {
                     AutomaticRefreshInterval = options.IdentityProviderMetadataRefreshInterval
                 };
-
-            return configManager;
         }
 
         /// <summary>
