@@ -82,12 +82,12 @@ public class SamlBindingService : ISamlBindingService
 
         string artData = Uri.EscapeDataString( request.Artifact );
         // Artifact requests are never signed or compressed.
-        string queryString = $"{"SAMLart"}=" + artData;
+        string queryString = "SAMLart=" + artData;
 
         if (!string.IsNullOrWhiteSpace( request.RelayState ))
         {
             string relayData = Uri.EscapeDataString( request.RelayState );
-            queryString += $"&{"RelayState"}=" + relayData;
+            queryString += "&RelayState=" + relayData;
         }
 
         return Task.FromResult( queryString );
