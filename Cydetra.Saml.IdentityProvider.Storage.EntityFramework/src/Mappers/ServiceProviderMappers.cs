@@ -193,9 +193,9 @@ namespace Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Mappers
         /// A null dictionary becomes an empty list, so a model without claim mappings saves no map
         /// rows.
         /// </summary>
-        private static List<SamlClaimMap> ToEntity(this IDictionary<string, string> entities)
+        private static List<SamlClaimMap> ToEntity(this IDictionary<string, string> models)
         {
-            return entities?.Select(x => new SamlClaimMap
+            return models?.Select(x => new SamlClaimMap
             {
                 OriginalClaimType = x.Key,
                 NewClaimType = x.Value
