@@ -35,7 +35,7 @@ public static class ModelBuilderExtensions
             artifactData.HasIndex(x => x.Expiration);
 
             // Message must fit within 50000 characters; a longer message fails at save time and is
-            // only logged by Store.
+            // logged and passed on by Store.
             artifactData.Property(x => x.Message)
                 .HasMaxLength(50000).IsRequired();
         });
