@@ -24,9 +24,9 @@ namespace AdminUI.Installer.CustomActions
 
             // The key exists only for this block; the exported and reimported copy below is what
             // keeps the private key.
-            using (RSA rsaPublicKey = RSA.Create(3072))
+            using (RSA rsaKey = RSA.Create(3072))
             {
-                var certReq = new CertificateRequest("CN=AdminUI", rsaPublicKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var certReq = new CertificateRequest("CN=AdminUI", rsaKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 
                 // Basic constraint as RFC 5280 section 4.2.1.9
                 certReq.CertificateExtensions.Add(
