@@ -35,14 +35,14 @@ namespace Cydetra.Saml.DuendeIdentityServer.Services
     {
       // The null-conditional chain leaves RequestedClaimTypes null when the store returns null,
       // rather than an empty list.
-      var resources = (await this.resourceStore.FindEnabledIdentityResourcesByScopeAsync(client.AllowedScopes))
+      var requestedClaimTypes = (await this.resourceStore.FindEnabledIdentityResourcesByScopeAsync(client.AllowedScopes))
         ?.SelectMany(resource => resource.UserClaims)
         ?.ToList();
 
       var context = new ProfileDataRequestContext()
       {
         Subject = subject,
-        RequestedClaimTypes = resources,
+        RequestedClaimTypes = requestedClaimTypes,
         Client = client.ToClient<Client>(),
         Caller = "SAML2P"
       };
