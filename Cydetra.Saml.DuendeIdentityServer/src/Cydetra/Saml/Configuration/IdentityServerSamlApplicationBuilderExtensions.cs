@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Builder;
-using extBuilder = Microsoft.AspNetCore.Builder.UseMiddlewareExtensions;
 
 using Cydetra.Saml.Hosting;
 using Cydetra.Saml.Validation;
@@ -20,7 +19,7 @@ namespace Cydetra.Saml.Configuration
             // Startup validation runs before the middleware is added, so a validation failure
             // stops pipeline setup. Without a registered validator, the check is skipped.
             app.Validate();
-            extBuilder.UseMiddleware<IdentityServerSamlMiddleware>(app);
+            app.UseMiddleware<IdentityServerSamlMiddleware>();
             return app;
         }
 
