@@ -117,7 +117,7 @@ public class SamlBaseArtifactResponseGenerator : ISamlArtifactResponseGenerator 
             logger.LogDebug("Generated SAML response:\n" + responseXml.OuterXml);
         }
 
-        var binding = await bindingService.CreateSoapBindingPayload(new SoapBindingRequest {
+        var soapMessage = await bindingService.CreateSoapBindingPayload(new SoapBindingRequest {
             Message = responseXml,
             SignatureAlgorithm = SignedXml.XmlDsigRSASHA256Url,
             SigningCertificate = signingCertificate,
@@ -125,7 +125,7 @@ public class SamlBaseArtifactResponseGenerator : ISamlArtifactResponseGenerator 
         });
 
         var message = new GeneratedSoapMessage {
-            SoapMessage = binding,
+            SoapMessage = soapMessage,
             Message = response
         };
 

@@ -56,8 +56,8 @@ public class SamlSingleLogoutRequestGenerator : BaseRequestGenerator, ISamlSingl
         // The session index is looked up only when a claim type is configured. If the claim is
         // missing or the user is not authenticated, SessionIndex stays null.
         if (!string.IsNullOrWhiteSpace(samlOptions.IdPSessionIndexClaimType)) {
-            var authResult = await GetClaimsPrincipal(samlOptions.SignOutScheme);
-            var idPSessionIndexClaim = authResult?.FindFirst(samlOptions.IdPSessionIndexClaimType);
+            var principal = await GetClaimsPrincipal(samlOptions.SignOutScheme);
+            var idPSessionIndexClaim = principal?.FindFirst(samlOptions.IdPSessionIndexClaimType);
 
             if (idPSessionIndexClaim?.Value != null) {
                 sessionIndex = idPSessionIndexClaim.Value;

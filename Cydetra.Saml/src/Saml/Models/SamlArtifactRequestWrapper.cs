@@ -31,14 +31,14 @@ namespace Cydetra.Saml.Models
                 throw new SamlXmlParsingException("ArtifactResponse not found in SOAP artifact response");
             }
 
-            var samlresponseElement = artifactResponseElement.Descendants().FirstOrDefault(x => x.Name.LocalName == "AuthnRequest" || x.Name.LocalName == "LogoutRequest");
-            if (samlresponseElement == null)
+            var samlRequestElement = artifactResponseElement.Descendants().FirstOrDefault(x => x.Name.LocalName == "AuthnRequest" || x.Name.LocalName == "LogoutRequest");
+            if (samlRequestElement == null)
             {
                 throw new SamlXmlParsingException("ArtifactResponse does not contain a SAML message");
             }
 
-            SamlRequestXml = xmlelement["Body", "http://schemas.xmlsoap.org/soap/envelope/"]["ArtifactResponse", "urn:oasis:names:tc:SAML:2.0:protocol"][samlresponseElement.Name.LocalName, "urn:oasis:names:tc:SAML:2.0:protocol"].OuterXml;
-            ParseXml(samlresponseElement);
+            SamlRequestXml = xmlelement["Body", "http://schemas.xmlsoap.org/soap/envelope/"]["ArtifactResponse", "urn:oasis:names:tc:SAML:2.0:protocol"][samlRequestElement.Name.LocalName, "urn:oasis:names:tc:SAML:2.0:protocol"].OuterXml;
+            ParseXml(samlRequestElement);
         }
 
         /// <summary>

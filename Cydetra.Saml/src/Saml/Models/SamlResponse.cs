@@ -25,12 +25,12 @@ namespace Cydetra.Saml.Models
         /// <summary>
         /// LoadXElement has already rejected null or blank input before the null check below runs.
         /// </summary>
-        public SamlResponse(string request)
-            : this(LoadXElement(request), request)
+        public SamlResponse(string response)
+            : this(LoadXElement(response), response)
         {
-            if (request == null)
+            if (response == null)
             {
-                throw new ArgumentNullException(nameof(request));
+                throw new ArgumentNullException(nameof(response));
             }
         }
 

@@ -28,18 +28,18 @@ public class SamlResponseStatus
     {
         // The two flags are true when the value is blank, so the checks below append only
         // non-blank parts.
-        var hasMessage = string.IsNullOrWhiteSpace(Message);
-        var hasDetail = string.IsNullOrWhiteSpace(Detail);
+        var isMessageBlank = string.IsNullOrWhiteSpace(Message);
+        var isDetailBlank = string.IsNullOrWhiteSpace(Detail);
         var str = new StringBuilder();
         
         str.Append($"Code: '{Code}'");
         
-        if (!hasMessage)
+        if (!isMessageBlank)
         {
             str.Append($", Message: '{Message}'");
         }
 
-        if (!hasDetail)
+        if (!isDetailBlank)
         {
             str.Append($", Detail: '{Detail}'");
         }
