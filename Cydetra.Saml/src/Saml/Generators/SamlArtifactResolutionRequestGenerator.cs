@@ -52,8 +52,7 @@ public class SamlArtifactResolutionRequestGenerator(
         var request = CreateRequest(issuer, artifact, destination);
         var element = samlMessageXmlSerializer.Serialize(request);
 
-        string? soapMessage = null;
-        soapMessage = await bindingService.CreateSoapBindingPayload(new SoapBindingRequest
+        var soapMessage = await bindingService.CreateSoapBindingPayload(new SoapBindingRequest
         {
             Message = element,
             SignatureAlgorithm = SamlIdentifiers.SignatureMethods.RsaSha256,

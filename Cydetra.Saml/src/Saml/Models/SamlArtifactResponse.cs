@@ -109,8 +109,7 @@ namespace Cydetra.Saml.Models
             {
                 // The embedded message must be a direct child of ArtifactResponse in the protocol
                 // namespace, even though the search above also matched deeper descendants.
-                var messageXmlString = originalDocument["Body", "http://schemas.xmlsoap.org/soap/envelope/"]["ArtifactResponse", "urn:oasis:names:tc:SAML:2.0:protocol"][samlMessage.Name.LocalName, "urn:oasis:names:tc:SAML:2.0:protocol"].OuterXml;
-                SamlMessageXml = messageXmlString;
+                SamlMessageXml = originalDocument["Body", "http://schemas.xmlsoap.org/soap/envelope/"]["ArtifactResponse", "urn:oasis:names:tc:SAML:2.0:protocol"][samlMessage.Name.LocalName, "urn:oasis:names:tc:SAML:2.0:protocol"].OuterXml;
                 SamlMessageType = samlMessage.Name.LocalName;
             }
 

@@ -242,7 +242,7 @@ namespace Cydetra.Saml.Models
         {
             var request = this.ToXElement();
             request.AddAttributeIfNotNull("AssertionConsumerServiceURL", this.AssertionConsumerServiceUrl);
-            request.AddAttributeIfNotNull("AssertionConsumerServiceIndex", (object)this.AssertionConsumerServiceIndex);
+            request.AddAttributeIfNotNull("AssertionConsumerServiceIndex", this.AssertionConsumerServiceIndex);
             request.AddAttributeIfNotNull("ProtocolBinding", this.ProtocolBinding);
             request.AddAttributeIfNotNull("NotOnOrAfter", this.NotOnOrAfter);
             request.AddAttributeIfNotNull("Reason", this.Reason);
@@ -262,7 +262,7 @@ namespace Cydetra.Saml.Models
             if (this.NameIdPolicy != null)
             {
                 var nameIdPolicyElement = new XElement(SamlConstants.NameSpaces.Protocol + "NameIDPolicy");
-                nameIdPolicyElement.AddAttributeIfNotNull("AllowCreate", (object)this.NameIdPolicy.AllowCreate);
+                nameIdPolicyElement.AddAttributeIfNotNull("AllowCreate", this.NameIdPolicy.AllowCreate);
                 nameIdPolicyElement.AddAttributeIfNotNull("Format", this.NameIdPolicy.Format);
                 request.Add(nameIdPolicyElement);
             }
