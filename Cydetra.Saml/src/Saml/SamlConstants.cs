@@ -11,7 +11,7 @@ public static class SamlConstants
     public static class NameSpaces
     {
         public static readonly XNamespace Protocol = "urn:oasis:names:tc:SAML:2.0:protocol";
-        public static readonly XNamespace Assertion = SamlIdentifiers.Namespaces.NamespaceUris.Assertion;
+        public static readonly XNamespace Assertion = SamlIdentifiers.Namespaces.Assertion;
         public static readonly XNamespace SoapEnvelope = "http://schemas.xmlsoap.org/soap/envelope/";
     }
 

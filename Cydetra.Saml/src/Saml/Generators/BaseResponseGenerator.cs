@@ -284,7 +284,7 @@ public abstract class BaseResponseGenerator(
             // Only the first direct child Assertion in the assertion namespace is handled. If a
             // partner requires it, a missing assertion is an error rather than being silently
             // skipped.
-            var assertionElement = samlResponse[SamlIdentifiers.ElementNames.ElementNames.Assertion, SamlIdentifiers.Namespaces.NamespaceUris.Assertion] ?? throw new SamlMessageGeneratorException("Null assertion element");
+            var assertionElement = samlResponse[SamlIdentifiers.ElementNames.Assertion, SamlIdentifiers.Namespaces.Assertion] ?? throw new SamlMessageGeneratorException("Null assertion element");
             var signature = await signingService.CreateXmlSignature(assertionElement, signingCertificate, signingOptions);
             assertionElement.SignMessage(signature);
         }
@@ -294,7 +294,7 @@ public abstract class BaseResponseGenerator(
     {
         if (messageType == SamlIdentifiers.MessageTypes.Response && request.ServiceProvider!.EncryptAssertions)
         {
-            var assertionElement = samlResponse[SamlIdentifiers.ElementNames.ElementNames.Assertion, SamlIdentifiers.Namespaces.NamespaceUris.Assertion] ?? throw new SamlMessageGeneratorException("Null assertion element");
+            var assertionElement = samlResponse[SamlIdentifiers.ElementNames.Assertion, SamlIdentifiers.Namespaces.Assertion] ?? throw new SamlMessageGeneratorException("Null assertion element");
             // If the partner has no encryption certificate, a null key is passed to the encryption
             // service.
             var encryptedData = await encryptionService.CreateEncryptedXml(assertionElement, request.ServiceProvider.EncryptionCertificate?.GetRSAPublicKey());

@@ -1,5 +1,3 @@
-// SAML 2.0 identifiers. ElementNames and Namespaces are namespaces holding a class each, so the
-// callers' SamlIdentifiers.ElementNames.ElementNames.Assertion resolves.
 namespace Cydetra.Saml.SamlIdentifiers
 {
     /// <summary>
@@ -26,10 +24,7 @@ namespace Cydetra.Saml.SamlIdentifiers
     {
         public const string Response = SamlMessageType.Response;
     }
-}
 
-namespace Cydetra.Saml.SamlIdentifiers.ElementNames
-{
     /// <summary>
     /// Element names of the assertion schema.
     /// </summary>
@@ -37,14 +32,11 @@ namespace Cydetra.Saml.SamlIdentifiers.ElementNames
     {
         public const string Assertion = "Assertion";
     }
-}
 
-namespace Cydetra.Saml.SamlIdentifiers.Namespaces
-{
     /// <summary>
     /// SAML namespace URIs.
     /// </summary>
-    public static class NamespaceUris
+    public static class Namespaces
     {
         public const string Assertion = "urn:oasis:names:tc:SAML:2.0:assertion";
     }
