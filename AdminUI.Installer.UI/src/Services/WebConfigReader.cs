@@ -12,10 +12,6 @@ namespace AdminUI.Installer.UI.Services
     /// <inheritdoc />
     public class WebConfigReader : IWebConfigReader
     {
-        /// <summary>
-        /// Comments go above numbered lines; each states a reason, rule or worked example drawn
-        /// from the code.
-        /// </summary>
         private readonly IShellService shellService;
         private readonly IFileService fileService;
         private readonly IAppSettingsService appSettingsService;
