@@ -115,19 +115,19 @@ namespace AdminUI.Installer.UI.Migrations
             bool runIdentityMigrationWithMigrationHistoryInsert = this.shellService.Settings.AdminUiSettings.InsertIdentityMigrationHistory;
 
             var identityMigration = this.commandFactory.BuildIdentity("Identity");
-            var schemaChecker = await this.commandFactory.BuildSchemaChecker("Identity").Execute();
+            var identitySchemaCheck = await this.commandFactory.BuildSchemaChecker("Identity").Execute();
 
             var IdentityMigrationTasks = new System.Collections.Generic.List<Task<ActionResult>>();
 
-            if (schemaChecker.Successful)
+            if (identitySchemaCheck.Successful)
             {
-                if (!schemaChecker.Skipped)
+                if (!identitySchemaCheck.Skipped)
                 {
                     IdentityMigrationTasks.Add(identityMigration.Execute());
                 }
             }
 
-            if (schemaChecker.Successful && schemaChecker.Skipped)
+            if (identitySchemaCheck.Successful && identitySchemaCheck.Skipped)
             {
                 if (runIdentityMigrationWithMigrationHistoryInsert)
                 {
@@ -138,7 +138,7 @@ namespace AdminUI.Installer.UI.Migrations
             // The check is appended after the migration, as in the IdentityServer step, so that a
             // failed check fails the step and its message appears in the joined output.
             var Results = (await Task.WhenAll(IdentityMigrationTasks)).ToList();
-            Results.Add(schemaChecker);
+            Results.Add(identitySchemaCheck);
 
             if (Results.All(x => x.Successful))
             {

@@ -79,17 +79,17 @@ namespace AdminUI.Installer.UI.Migrations
         /// </summary>
         private async Task<ActionResult> ProcessMigration(string[] args)
         {
-            var success = string.Empty;
+            var output = string.Empty;
             try
             {
-                success = await this.processRunner.Run(args, this.Directory);
+                output = await this.processRunner.Run(args, this.Directory);
             }
             catch (MigrationFailedException e)
             {
                 return ActionResult.Failure(e.Message);
             }
 
-            return ActionResult.Success(success);
+            return ActionResult.Success(output);
         }
     }
 }

@@ -55,12 +55,12 @@ namespace AdminUI.Installer.UI.Migrations
 
         private async Task<ActionResult> CheckSchema(string[] args)
         {
-            string success;
+            string output;
 
             try
             {
-                success = await this.processRunner.Run(args, this.Directory);
-                var parsedResult = ParseValidationResultLog(success);
+                output = await this.processRunner.Run(args, this.Directory);
+                var parsedResult = ParseValidationResultLog(output);
                 
                     // Four outcomes: absent and valid means migrate; present and valid means skip;
                     // present and invalid means fail; absent and invalid falls through and returns
@@ -89,7 +89,7 @@ namespace AdminUI.Installer.UI.Migrations
                 return ActionResult.Failure(e.Message);
             }
 
-            return ActionResult.Success(success);
+            return ActionResult.Success(output);
         }
 
         public SchemaValidationDto ParseValidationResultLog(string log)
@@ -104,9 +104,9 @@ namespace AdminUI.Installer.UI.Migrations
             // The JSON is the text between the first start marker and the last end marker,
             // trimmed. For example, "SchemaCheckerResultStart {..} SchemaCheckerResultEnd" yields
             // "{..}".
-            var firstStep = log.IndexOf("SchemaCheckerResultStart", StringComparison.CurrentCultureIgnoreCase) + "SchemaCheckerResultStart".Length;
-            var secondStep = log.LastIndexOf("SchemaCheckerResultEnd", StringComparison.CurrentCultureIgnoreCase);
-            var json = log.Substring(firstStep, secondStep - firstStep).Trim();
+            var jsonStart = log.IndexOf("SchemaCheckerResultStart", StringComparison.CurrentCultureIgnoreCase) + "SchemaCheckerResultStart".Length;
+            var jsonEnd = log.LastIndexOf("SchemaCheckerResultEnd", StringComparison.CurrentCultureIgnoreCase);
+            var json = log.Substring(jsonStart, jsonEnd - jsonStart).Trim();
             
             try
             {
