@@ -12,11 +12,11 @@ namespace AdminUI.Installer.UI.Services
     {
         public void LoadEula(RichTextBox textBox)
         {
-             Assembly _assembly = GetType().Assembly;
-             var resourceNames = _assembly.GetManifestResourceNames();
+             Assembly assembly = GetType().Assembly;
+             var resourceNames = assembly.GetManifestResourceNames();
              // A resource name that does not match returns a null stream, which Load then rejects;
              // the name must track the embedded asset's path.
-             using (Stream stream = _assembly.GetManifestResourceStream("AdminUI.Installer.UI.Assets.IxvaTec_EULA_AdminUI.rtf"))
+             using (Stream stream = assembly.GetManifestResourceStream("AdminUI.Installer.UI.Assets.IxvaTec_EULA_AdminUI.rtf"))
              {
                  // The range covers the whole document, so loading replaces any text already in
                  // the box.

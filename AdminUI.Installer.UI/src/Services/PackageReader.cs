@@ -27,10 +27,10 @@ namespace AdminUI.Installer.UI.Services
             get
             {
                 // The data file is read from beside this assembly, not from the working directory.
-                var s = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "BootstrapperApplicationData.xml");
-                using (var fs = new StreamReader(s))
+                var path = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "BootstrapperApplicationData.xml");
+                using (var reader = new StreamReader(path))
                 {
-                    return XDocument.Parse(fs.ReadToEnd()).Element(ManifestNamespace + "BootstrapperApplicationData");
+                    return XDocument.Parse(reader.ReadToEnd()).Element(ManifestNamespace + "BootstrapperApplicationData");
                 }
             }
         }

@@ -41,10 +41,10 @@ namespace AdminUI.Installer.UI.Services
             // leaving earlier values in place.
             if (Uri.IsWellFormedUriString(value, UriKind.Absolute))
             {
-                Uri ret = new Uri(value);
-                schemeSetter(siteSettings, ret.Scheme);
-                hostSetter(siteSettings, ret.Host);
-                portSetter(siteSettings, ret.Port);
+                Uri uri = new Uri(value);
+                schemeSetter(siteSettings, uri.Scheme);
+                hostSetter(siteSettings, uri.Host);
+                portSetter(siteSettings, uri.Port);
             }
             else
             {
@@ -61,8 +61,8 @@ namespace AdminUI.Installer.UI.Services
         {
             if (Uri.IsWellFormedUriString(value, UriKind.Absolute))
             {
-                Uri ret = new Uri(value);
-                return (ret.Scheme, ret.Host, ret.Port);
+                Uri uri = new Uri(value);
+                return (uri.Scheme, uri.Host, uri.Port);
             }
             return (string.Empty, string.Empty, 0);
         }

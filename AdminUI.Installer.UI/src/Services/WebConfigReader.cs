@@ -104,12 +104,12 @@ namespace AdminUI.Installer.UI.Services
             var uiAppSettingsWebConfig = string.Format(PostSameSiteUiWebConfig, fileLocation);
             // A missing appsettings.json gives "" and skips JSON parsing, but Web.config below is
             // still loaded and throws if absent.
-            var jsonLocation = this.ReadUiAppSettings(uiAppSettingsLocation);
-            if (!string.IsNullOrWhiteSpace(jsonLocation))
+            var json = this.ReadUiAppSettings(uiAppSettingsLocation);
+            if (!string.IsNullOrWhiteSpace(json))
             {
-                settings.AdminUiSettings.UiAppSettingsJson = jsonLocation;
+                settings.AdminUiSettings.UiAppSettingsJson = json;
                 settings.AdminUiSettings.UiAppSettingsJsonLocation = uiAppSettingsLocation;
-                this.ApplyUiAppSettings(jsonLocation, settings);
+                this.ApplyUiAppSettings(json, settings);
             }
 
             // Only log attributes come from Web.config on this path; all other values come from
@@ -338,10 +338,10 @@ namespace AdminUI.Installer.UI.Services
             if (environmentalVariable != null)
             {
                 // A present variable without a value attribute still calls the setter, with "".
-                var apiSetting = environmentalVariable.Attribute("value")?.Value ?? string.Empty;
+                var value = environmentalVariable.Attribute("value")?.Value ?? string.Empty;
                 // Only the name is logged, since values include secrets and connection strings.
                 shellService.Log($"Apply Setting {configName}");
-                setter(apiSetting);
+                setter(value);
             }
         }
 

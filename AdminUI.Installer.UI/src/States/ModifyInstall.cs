@@ -99,9 +99,9 @@ namespace AdminUI.Installer.UI.States
             // later.
             var uninstallList = Packages.Where(w => w.Uninstall).Select(x => x.Id);
 
-            var stateUninstallList = stateFactory.GetState<IUninstall>();
+            var uninstallState = stateFactory.GetState<IUninstall>();
 
-            stateUninstallList.UninstallList = uninstallList.ToArray();
+            uninstallState.UninstallList = uninstallList.ToArray();
 
             // Marks the run as uninstall for code reading the shared settings.
             shellService.Settings.IsUninstall = true;

@@ -18,7 +18,7 @@ namespace AdminUI.Installer.UI.Views.Migrations
     {
         private readonly IMigrations state;
         private ObservableAction selectedItem;
-        private ObservableCollection<ObservableAction> selectedTasks = new ObservableCollection<ObservableAction>();
+        private ObservableCollection<ObservableAction> visibleTasks = new ObservableCollection<ObservableAction>();
         /// <summary>
         /// Shown until every task has finished, then replaced by CompleteText.
         /// </summary>
@@ -67,8 +67,8 @@ namespace AdminUI.Installer.UI.Views.Migrations
 
         public ObservableCollection<ObservableAction> VisibleTasks
         {
-            get => selectedTasks;
-            set => this.SetProperty(ref selectedTasks, value);
+            get => visibleTasks;
+            set => this.SetProperty(ref visibleTasks, value);
         }
 
         public ObservableAction SelectedItem
