@@ -152,7 +152,6 @@ namespace AdminUI.Installer.UI
         private void LoadResourceDictionary()
         {
             var assemblyForResources = GetType().Assembly;
-            var resources = assemblyForResources.GetManifestResourceNames();
             // The name must match the embedded resource exactly (default namespace plus file
             // name). Otherwise the stream is null and loading fails.
             using (var stream = assemblyForResources.GetManifestResourceStream("AdminUI.Installer.UI.StyleDictionary.xaml"))

@@ -154,9 +154,7 @@ namespace AdminUI.Installer.UI.Migrations
         public async Task<ActionResult> RunAuditMigration()
         {
             var auditingMigration = this.commandFactory.BuildAudit("Audit");
-            var auditResults = await auditingMigration.Execute();
-
-            return auditResults;
+            return await auditingMigration.Execute();
         }
 
         /// <summary>

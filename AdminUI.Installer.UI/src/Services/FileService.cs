@@ -13,7 +13,6 @@ namespace AdminUI.Installer.UI.Services
         public void LoadEula(RichTextBox textBox)
         {
              Assembly assembly = GetType().Assembly;
-             var resourceNames = assembly.GetManifestResourceNames();
              // A resource name that does not match returns a null stream, which Load then rejects;
              // the name must track the embedded asset's path.
              using (Stream stream = assembly.GetManifestResourceStream("AdminUI.Installer.UI.Assets.IxvaTec_EULA_AdminUI.rtf"))

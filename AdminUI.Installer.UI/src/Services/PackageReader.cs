@@ -16,10 +16,8 @@ namespace AdminUI.Installer.UI.Services
 
         public virtual List<BundlePackage> LoadPackages()
         {
-            var data = ApplicationData;
-
             // One BundlePackage per WixPackageProperties element; none yields an empty list.
-            return data.Descendants(ManifestNamespace + "WixPackageProperties").Select(x => new BundlePackage(x)).ToList();
+            return ApplicationData.Descendants(ManifestNamespace + "WixPackageProperties").Select(x => new BundlePackage(x)).ToList();
         }
 
         private XElement ApplicationData
