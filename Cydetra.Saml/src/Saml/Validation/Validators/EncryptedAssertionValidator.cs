@@ -79,9 +79,9 @@ internal class EncryptedAssertionValidator : ValidatorDecorator
                 decryptionKey
             );
         }
-        catch (SamlDecryptionException d)
+        catch (SamlDecryptionException ex)
         {
-            return Invalid(message, "Invalid SAML Response", d.ToString());
+            return Invalid(message, "Invalid SAML Response", ex.ToString());
         }
 
         message.Message = samlResponse;

@@ -52,7 +52,7 @@ internal class NewSamlSpDestinationValidator : ISamlMessageValidator
 
         // Any type other than "Response" throws, so this validator must only be registered for
         // responses.
-        var desSpUri = validationContext.SamlMessage.Type switch
+        var expectedDestination = validationContext.SamlMessage.Type switch
         {
             "Response" => spOptions.GetSamlSpAcsEndpoint(validationContext.HttpContext),
             "LogoutResponse" => throw new NotImplementedException(),
@@ -66,11 +66,11 @@ internal class NewSamlSpDestinationValidator : ISamlMessageValidator
         if (spOptions.RequireSamlMessageDestination || validationContext.SamlMessage.Destination != null)
         {
             var receivedDestinationUrl = validationContext.SamlMessage.Destination?.OriginalString;
-            if (!string.Equals(receivedDestinationUrl, desSpUri, StringComparison.Ordinal))
+            if (!string.Equals(receivedDestinationUrl, expectedDestination, StringComparison.Ordinal))
             {
                 SamlMessageValidationError error = validationContext.SamlMessage.Type switch
                 {
-                    "Response" => new InvalidAssertionConsumerEndpoint(typeof(NewSamlSpDestinationValidator), spOptions.EntityId, receivedDestinationUrl, desSpUri),
+                    "Response" => new InvalidAssertionConsumerEndpoint(typeof(NewSamlSpDestinationValidator), spOptions.EntityId, receivedDestinationUrl, expectedDestination),
                     "LogoutResponse" => throw new NotImplementedException(),
                     "LogoutRequest" => throw new NotImplementedException(),
                     "ArtifactResolve" => throw new NotImplementedException(),

@@ -43,17 +43,17 @@ internal class SamlArtifactMessageSignatureValidator : ValidatorDecorator
         var validatedMessage = validation.ValidatedMessage;
 
         string samlMessageXml;
-        string samlPrefix;
+        string errorTitle;
         switch (validatedMessage.Message)
         {
             case SamlArtifactResponse artifactResponse:
                 samlMessageXml = artifactResponse.ArtifactResponseXml;
-                samlPrefix = "Invalid Saml Artifact Response";
+                errorTitle = "Invalid Saml Artifact Response";
                 break;
 
             case SamlArtifactResolutionRequest artifactRequest:
                 samlMessageXml = artifactRequest.ArtifactRequestXml;
-                samlPrefix = "Invalid SAML ArtifactResolve Request";
+                errorTitle = "Invalid SAML ArtifactResolve Request";
                 break;
 
             default:
@@ -85,7 +85,7 @@ internal class SamlArtifactMessageSignatureValidator : ValidatorDecorator
 
         if (signature == null & signatureRequired)
         {
-            return Invalid(validatedMessage, samlPrefix, "SAML message not signed and signature is set to required");
+            return Invalid(validatedMessage, errorTitle, "SAML message not signed and signature is set to required");
         }
 
         // Identity provider keys take precedence. Service provider keys are used only when no
@@ -95,7 +95,7 @@ internal class SamlArtifactMessageSignatureValidator : ValidatorDecorator
 
         if (keys == null || !keys.Any())
         {
-            return Invalid(validatedMessage, samlPrefix, "SAML message signed using unknown key");
+            return Invalid(validatedMessage, errorTitle, "SAML message signed using unknown key");
         }
 
         var validationResult = await signatureValidationService.ValidateXmlSignature(xml, keys);

@@ -34,13 +34,13 @@ internal abstract class SamlBaseNameIdValidator : ValidatorDecorator
 
     public override async Task<SamlValidationResult> Validate()
     {
-        var validatedMessage = await base.Validate();
-        if (validatedMessage.IsError)
+        var validation = await base.Validate();
+        if (validation.IsError)
         {
-            return validatedMessage;
+            return validation;
         }
 
-        var message = validatedMessage.ValidatedMessage;
+        var message = validation.ValidatedMessage;
 
         var samlMessage = message.Message;
         // Only SamlRequest messages are valid here. Anything else means the pipeline was built
@@ -113,6 +113,6 @@ internal abstract class SamlBaseNameIdValidator : ValidatorDecorator
             }
         }
 
-        return validatedMessage;
+        return validation;
     }
 }
