@@ -103,7 +103,7 @@ namespace Cydetra.Saml.Validation.Factories
 
             // RelayState, SigAlg and Signature are read as they are and may be null; they are not
             // checked here.
-            var result = new SamlMessageValidationContext
+            return new SamlMessageValidationContext
             {
                 SamlMessage = samlMessage,
                 DecodedRawSamlMessage = decodedRawSamlMessage,
@@ -119,8 +119,6 @@ namespace Cydetra.Saml.Validation.Factories
                 Signature = validationData.Parameters.Get("Signature"),
                 IdentityProvider = validationData.IdentityProvider
             };
-
-            return result;
         }
 
         /// <summary>

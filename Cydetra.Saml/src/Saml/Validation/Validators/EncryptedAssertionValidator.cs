@@ -35,12 +35,10 @@ internal class EncryptedAssertionValidator : ValidatorDecorator
         }
 
         var message = result.ValidatedMessage;
-        if (message.Message is not SamlResponse response)
+        if (message.Message is not SamlResponse samlResponse)
         {
             throw new ValidatorException();
         }
-
-        var samlResponse = response;
 
         var encryptedAssertionElement = samlResponse.EncryptedAssertionXml;
 

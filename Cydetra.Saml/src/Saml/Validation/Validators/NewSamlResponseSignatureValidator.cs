@@ -97,15 +97,13 @@ internal class NewSamlResponseSignatureValidator : ISamlMessageValidator
 
         // Redirect binding carries the signature as a query parameter rather than in the XML, so
         // presence of that value decides.
-        var signed = request.BindingType switch
+        return request.BindingType switch
         {
             "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect" => !string.IsNullOrWhiteSpace(request.Signature),
             "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST" => CheckXmlSignature(),
             "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Artifact" => CheckXmlSignature(),
             _ => throw new ArgumentOutOfRangeException(),
         };
-
-        return signed;
     }
 
     internal bool IsAssertionSigned(ISamlMessageValidationContext request)

@@ -42,10 +42,9 @@ internal abstract class SamlBaseNameIdValidator : ValidatorDecorator
 
         var message = validation.ValidatedMessage;
 
-        var samlMessage = message.Message;
         // Only SamlRequest messages are valid here. Anything else means the pipeline was built
         // wrong, so it throws.
-        if (samlMessage is not SamlRequest request)
+        if (message.Message is not SamlRequest request)
         {
             throw new ValidatorException();
         }

@@ -115,14 +115,13 @@ internal class SignatureValidator : ValidatorDecorator
 
         // Unlike the newer validator, an unknown binding counts as unsigned here instead of
         // throwing.
-        var signed = request.BindingType switch
+        return request.BindingType switch
         {
             "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect" => !string.IsNullOrWhiteSpace(request.Signature),
             "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST" => IsPostRequestSigned(),
             "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Artifact" => IsPostRequestSigned(),
             _ => false
         };
-        return signed;
 
         bool IsPostRequestSigned()
         {
