@@ -81,8 +81,8 @@ public class SamlSerializer : Saml2Serializer
         // The decrypted element is re-read through a fresh dictionary reader because ReadNameId
         // only accepts that reader type.
         using var stringReader = new StringReader(nameIdElement.OuterXml);
-        using var ixmlReader = stringReader.CreateXmlReader();
-        using var dictionaryReader = XmlDictionaryReader.CreateDictionaryReader(ixmlReader);
+        using var xmlReader = stringReader.CreateXmlReader();
+        using var dictionaryReader = XmlDictionaryReader.CreateDictionaryReader(xmlReader);
 
         var nameId = ReadNameId(dictionaryReader);
 
