@@ -84,9 +84,7 @@ public class SamlSerializer : Saml2Serializer
         using var xmlReader = stringReader.CreateXmlReader();
         using var dictionaryReader = XmlDictionaryReader.CreateDictionaryReader(xmlReader);
 
-        var nameId = ReadNameId(dictionaryReader);
-
-        return nameId;
+        return ReadNameId(dictionaryReader);
     }
 
     protected override Saml2AuthenticationContext ReadAuthenticationContext(XmlDictionaryReader reader)
