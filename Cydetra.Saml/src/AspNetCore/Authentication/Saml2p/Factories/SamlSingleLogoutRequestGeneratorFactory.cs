@@ -34,8 +34,7 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p.Factories
             ISamlMessageXmlSerializer samlRequestSerializer)
         {
             // Every dependency is required, so a generator is never handed out with a null
-            // service. The serializer parameter name differs from the field, and nameof reports
-            // the parameter.
+            // service.
             this.bindingService = bindingService ?? throw new ArgumentNullException(nameof(bindingService));
             this.dateTimeService = dateTimeService ?? throw new ArgumentNullException(nameof(dateTimeService));
             this.httpContextAccessor = httpContextAccessor ?? throw new ArgumentNullException(nameof(httpContextAccessor));

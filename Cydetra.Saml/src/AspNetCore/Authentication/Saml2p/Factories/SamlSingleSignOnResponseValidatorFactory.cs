@@ -33,7 +33,6 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p.Factories
             ISamlFactory<ISamlMessageDestinationValidator> messageDestinationValidatorFactory,
             ILogger<ISamlSingleSignOnResponseValidator> logger)
         {
-            // Assignment order differs from parameter order; it has no effect.
             this.dateTimeService = dateTimeService ?? throw new ArgumentNullException(nameof(dateTimeService));
             this.customSamlValidationOverride = customSamlValidationOverride ?? throw new ArgumentNullException(nameof(customSamlValidationOverride));
             this.httpContextAccessor = httpContextAccessor ?? throw new ArgumentNullException(nameof(httpContextAccessor));
